@@ -1,0 +1,210 @@
+using Assets.intern.scripts.backend;
+using SimpleJSON;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+/// <summary>
+/// Owns the local player's account, map and premium data. It is filled by backend pushes registered
+/// in the constructor.
+/// </summary>
+internal class UserManager
+{
+	private UserData userdata;
+
+	private MapUserData mapuserdata;
+
+	private Vector2 homeposition;
+
+	private UserPremiumFeature[] userPremium = new UserPremiumFeature[0];
+
+	private PremiumFeature[] premium = new PremiumFeature[0];
+
+	public UserData UserData
+	{
+		get
+		{
+			return this.userdata;
+		}
+	}
+
+	public MapUserData MapUserData
+	{
+		get
+		{
+			return this.mapuserdata;
+		}
+	}
+
+	public Vector2 HomePosition
+	{
+		get
+		{
+			return this.homeposition;
+		}
+	}
+
+	public UserPremiumFeature[] UserPremium
+	{
+		get
+		{
+			return this.userPremium;
+		}
+	}
+
+	public PremiumFeature[] Premium
+	{
+		get
+		{
+			return this.premium;
+		}
+	}
+
+	public UserManager()
+	{
+		Root.I.Backend.On("UserData", new System.Action<JSONNode>(this.receiveUserData), "temporary");
+		Root.I.Backend.On("HomePosition", new System.Action<JSONNode>(this.receiveHomePosition), "temporary");
+		Root.I.Backend.On("UserPremium", new System.Action<JSONNode>(this.receiveUserPremium), "temporary");
+		Root.I.Backend.On("Premium", new System.Action<JSONNode>(this.receivePremium), "temporary");
+		Root.I.Backend.On("Offline", new System.Action<JSONNode>(this.receiveOffline), "temporary");
+		Root.I.Backend.On("RemoveUser", new System.Action<JSONNode>(this.removeUser), "temporary");
+	}
+
+	/// <summary>
+	/// If the player going offline is this client, it switches to the Offline view. Otherwise it
+	/// drops all of that player's fleets.
+	/// </summary>
+	private void receiveOffline(JSONNode data)
+	{
+		long num = data["userid"].AsLong;
+		if (num == Root.I.UserId)
+		{
+			Root.I.View.Switch("Offline");
+			return;
+		}
+		foreach (Fleet current in Root.I.Game.FleetManager.Fleets)
+		{
+			if (current.UserId == num)
+			{
+				Root.I.Game.FleetManager.Remove(current.Id);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Removing this client's own user only switches to Offline. For another user, its fleets, main
+	/// bases and their weapons leave the game.
+	/// </summary>
+	private void removeUser(JSONNode data)
+	{
+		long num = data["userid"].AsLong;
+		BaseManager baseManager = Root.I.Game.BaseManager;
+		FleetManager fleetManager = Root.I.Game.FleetManager;
+		BattleManager battleManager = Root.I.Game.BattleManager;
+		if (num == Root.I.UserId)
+		{
+			Root.I.View.Switch("Offline");
+			return;
+		}
+		foreach (Fleet current in Root.I.Game.FleetManager.Fleets)
+		{
+			if (current.UserId == num)
+			{
+				fleetManager.Remove(current.Id);
+			}
+		}
+		foreach (Base current2 in (from a in baseManager.Bases
+		where a.UserId == num
+		select a))
+		{
+			// A main base first unregisters every building weapon from the BattleManager, then
+			// removes the base. Any other base type is converted to owner 0 with an empty name and
+			// stays on the map.
+			if (current2.BaseType == Base.EBaseType.Main)
+			{
+				foreach (Building current3 in current2.Buildings)
+				{
+					foreach (BuildingWeapon current4 in current3.Weapons)
+					{
+						battleManager.Unrigster(current4.BattleItem);
+					}
+				}
+				baseManager.Remove(current2.Id);
+			}
+			else
+			{
+				current2.Convert(0L, string.Empty, 0L);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Moves the camera only on x and z and keeps its height. Example: x=100, y=200 gives home
+	/// (100, 175) and camera (100, h, 175).
+	/// </summary>
+	private void receiveHomePosition(JSONNode data)
+	{
+		Transform transform = Camera.main.transform;
+		this.homeposition = new Vector2(data["x"].AsFloat, data["y"].AsFloat - 25f);
+		transform.position = new Vector3(this.homeposition.x, transform.position.y, this.homeposition.y);
+	}
+
+	/// <summary>
+	/// Replaces the whole catalogue. An empty "features" list leaves an empty array.
+	/// </summary>
+	private void receivePremium(JSONNode data)
+	{
+		List<PremiumFeature> list = new List<PremiumFeature>();
+		foreach (JSONNode current in data["features"].Childs)
+		{
+			list.Add(new PremiumFeature(current));
+		}
+		this.premium = list.ToArray();
+	}
+
+	/// <summary>
+	/// Replaces all owned features in one step. Earlier entries are not merged.
+	/// </summary>
+	private void receiveUserPremium(JSONNode data)
+	{
+		List<UserPremiumFeature> list = new List<UserPremiumFeature>();
+		foreach (JSONNode current in data["features"].Childs)
+		{
+			list.Add(new UserPremiumFeature(current));
+		}
+		this.userPremium = list.ToArray();
+	}
+
+	/// <summary>
+	/// When the user belongs to another map, that map is loaded and filters are not sent here.
+	/// </summary>
+	private void receiveUserData(JSONNode data)
+	{
+		this.userdata = new UserData(data);
+		this.mapuserdata = new MapUserData(data["mapdata"]);
+		if (this.userdata.mapid != Root.I.Game.MapId)
+		{
+			Root.I.Game.Load(this.userdata.mapid);
+			return;
+		}
+		// Filters go out only when the loaded map already matches the user's map.
+		Root.I.Backend.SendFilters(new NameValueCollection
+		{
+			{
+				"mapid",
+				this.userdata.mapid.ToString()
+			},
+			{
+				"fractionid",
+				this.mapuserdata.fractionid.ToString()
+			},
+			{
+				"language",
+				Root.I.LanguageManager.Language
+			}
+		});
+	}
+}
