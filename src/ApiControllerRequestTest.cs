@@ -1,5 +1,5 @@
 using UnityEngine;
-using IntegrationTest;
+using static IntegrationTest;
 
 /// <summary>
 /// Passes only when the server echoes the sent value back as "message"; any other reply leaves the

@@ -146,7 +146,7 @@ public class BuildingWeapon : MonoBehaviour, IBattleItemContainer, IBattleObject
 		// The takeover hint needs all of these: this user struck last, the base is neither this
 		// user's nor their fraction's, it is a default base, and the user is under their base
 		// limit.
-		if(battleItem.LastAttackerUserId == Root.I.Game.UserManager.UserData.id && building.Base.UserId != Root.I.Game.UserManager.UserData.id && building.Base.FractionId != Root.I.Game.UserManager.MapUserData.fractionid && building.Base.BaseType == Base.Type.Default && Root.I.Game.BaseManager.CountUserBases < Root.I.Game.UserManager.MapUserData.maxbases) {
+		if(battleItem.LastAttackerUserId == Root.I.Game.UserManager.UserData.id && building.Base.UserId != Root.I.Game.UserManager.UserData.id && building.Base.FractionId != Root.I.Game.UserManager.MapUserData.fractionid && building.Base.BaseType == Base.EBaseType.Resource && Root.I.Game.BaseManager.CountUserBases < Root.I.Game.UserManager.MapUserData.maxbases) {
 			building.Base.ShowConvertHint();
 		}
 	}

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Specialized;
 using SimpleJSON;
-using Stores;
 
 class GameManager
 {

@@ -7,6 +7,7 @@ using BestHTTP;
 using BestHTTP.SocketIO;
 using Assets.lib.ConcurrentQueue;
 using Assets.intern.scripts.backend;
+using Assets.intern.scripts.security;
 
 /// <summary>
 /// Keeps listeners and queues requests until the socket confirms the filters; subclasses supply the

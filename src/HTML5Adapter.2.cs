@@ -16,7 +16,7 @@ partial class HTML5Adapter : GenericAdapter
         var handleDisconnectName = MessageListener.Create(handleDisconnect);
 
         var handleFilterReceivedName = MessageListener.Create(handleFilterReceived);
-        var handleReceiveName = MessageListener.Create<string>(handleReceive);
+        var handleReceiveName = MessageListener.Create(handleReceive);
                 
         // The "socket.io/" segment is stripped because io.connect takes the server root, and the
         // URL is escaped before it is spliced into the script string.
@@ -46,7 +46,7 @@ partial class HTML5Adapter : GenericAdapter
 
         requestParamsFormatted.Append("}");
 
-        var handleResult = MessageListener.Create<string>(
+        var handleResult = MessageListener.Create(
             (string response) =>
             {
                 ReceiveAPIResponse(info, response);
@@ -83,7 +83,7 @@ partial class HTML5Adapter : GenericAdapter
 
     public override void RequestServerTime(Action<double> callback)
     {
-        var handleResponse = MessageListener.Create<string>(
+        var handleResponse = MessageListener.Create(
             (response) =>
             {
                 if (callback != null)
@@ -102,7 +102,7 @@ partial class HTML5Adapter : GenericAdapter
     {
         loadFrameworks();
 
-        var handleResult = MessageListener.Create<string>(
+        var handleResult = MessageListener.Create(
             (response) =>
             {
                     // Expects exactly three comma-separated URLs in the order API, time, socket;
@@ -128,7 +128,7 @@ partial class HTML5Adapter : GenericAdapter
             ""version"": """ + 1 + @"""
         }";
 
-        Application.ExternalEval("CallBackend(\"http://api.backend.example/serverinfo.php\", "+paramsString+",\"" + handleResult + "\");");
+        Application.ExternalEval("CallBackend(\"" + (Environment.GetEnvironmentVariable("SERVERINFO_URL") ?? "http://api.backend.example/serverinfo.php") + "\", "+paramsString+",\"" + handleResult + "\");");
     }
 
     // called by brower over js function

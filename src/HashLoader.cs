@@ -10,11 +10,6 @@ using UnityEngine;
 /// </summary>
 public class HashLoader : MonoBehaviour
 {
-    void Start()
-    {
-        DefaultLoad();
-    }
-
     private bool loaded = false;
 
     /// <summary>
@@ -97,11 +92,10 @@ public class HashLoader : MonoBehaviour
                 return;
             }
             loaded = true;
-            // The hash path sets loaded first, so DefaultLoad returns at once and no Startup call
-            // follows.
+            // Without a usable hash the game starts as on the default path.
             if (hash.Length < 2)
             {
-                DefaultLoad();
+                Root.I.Game.Startup();
             }
             else
             {

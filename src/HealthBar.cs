@@ -89,7 +89,7 @@ public class HealthBar : MonoBehaviour
 		}
 
 		if (valueLabel != null) {
-			valueLabel.text = Mathf.Floor (value).FormatNumber ();
+			valueLabel.text = Helper.FormatNumber (Mathf.Floor (value));
 		}
 
 		bool hascountdown = value<=0f && countdownTimeout > Root.I.Backend.ServerTime;
@@ -116,7 +116,7 @@ public class HealthBar : MonoBehaviour
 	void Update ()
 	{
 		if (value <= 0f && countdownTimeout > Root.I.Backend.ServerTime) {
-			countdownLabel.text = (countdownTimeout - Root.I.Backend.ServerTime).FormatInterval ();
+			countdownLabel.text = Helper.FormatInterval (countdownTimeout - Root.I.Backend.ServerTime);
 		}
 	}
 }

@@ -31,7 +31,7 @@ class MapObjectManager : ContainerManager {
 		
 		// Builds the array by hand from every MapObject in the scene; after the opening bracket,
 		// length above 2 means an element was already written, which decides the comma.
-		foreach (MapObject obj in FindObjectsOfType(typeof(MapObject))) {
+		foreach (MapObject obj in GameObject.FindObjectsOfType(typeof(MapObject))) {
 			if (json.Length > 2) {
 				json += ",";
 			}
@@ -81,7 +81,7 @@ class MapObjectManager : ContainerManager {
 
 		// The prefab is chosen by object name, so each name needs a matching mapobject_ resource.
 		string prefabname = "mapobject_" + mapobjectdata["name"].Value;
-		GameObject go = (GameObject)Instantiate (Resources.Load<GameObject> (prefabname));	
+		GameObject go = (GameObject)GameObject.Instantiate (Resources.Load<GameObject> (prefabname));	
 
 		go.transform.SetParent (Container.transform);
 

@@ -15,7 +15,7 @@ public class OpenBuildingMenu : MonoBehaviour {
 		
 		var b = Object.FindObjectOfType<BuildingMenu>();
 		if(b != null) {
-			if (b.Building == this)
+			if (b.Building == Building)
 				return;
 		}
 		

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Specialized;
-using IntegrationTest;
+using static IntegrationTest;
 
 [Timeout(50)]
 [SucceedWithAssertions]

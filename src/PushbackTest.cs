@@ -1,5 +1,5 @@
 using UnityEngine;
-using IntegrationTest;
+using static IntegrationTest;
 
 [Timeout(50)]
 [DynamicTest("test")]

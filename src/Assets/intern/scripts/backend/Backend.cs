@@ -19,7 +19,7 @@ namespace Assets.intern.scripts.backend{
 		{
 			// The adapter starts loading the server config as soon as it is built, and calls
 			// handleAdapterReady when it finishes.
-			adapter = new BestHTTPProBackendAdapter(this, handleAdapterReady);
+			adapter = Application.platform == RuntimePlatform.WebGLPlayer ? new HTML5Adapter(this, handleAdapterReady) : new BestHTTPProBackendAdapter(this, handleAdapterReady);
 
 			ServerConfig.OnReady(() => {
 				if(this != null)
@@ -46,9 +46,7 @@ namespace Assets.intern.scripts.backend{
 		{
 			get
 			{
-				// TimeOfDay restarts at local midnight, so the elapsed time and the sync check
-				// jump after midnight.
-				var newTime = System.DateTime.Now.TimeOfDay.TotalMilliseconds;
+				var newTime = Time.realtimeSinceStartup * 1000.0;
 				if((lastTimeSync < newTime - timesyncInterval || !ready) && !timeLoading){
 					lastTimeSync = newTime;
 					refreshServerTime();
@@ -126,15 +124,16 @@ namespace Assets.intern.scripts.backend{
 		private void refreshServerTime(Action callback = null){
 			if(timeLoading)return;
 
-			var now = System.DateTime.Now.TimeOfDay.TotalMilliseconds;
+			var now = Time.realtimeSinceStartup * 1000.0;
 
 			timeLoading = true;
 
 			adapter.RequestServerTime(timeStartServer => {
 				// Takes the midpoint of the round trip as the moment the server read its time.
 				// Example: sent at 1000 ms and answered at 1200 ms gives 1100 ms.
-				this.timeStartClient = now + (System.DateTime.Now.TimeOfDay.TotalMilliseconds - now) / 2;
+				this.timeStartClient = now + (Time.realtimeSinceStartup * 1000.0 - now) / 2;
 				this.timeStartServer = timeStartServer;
+				this.requestTime = (float)(this.timeStartClient / 1000.0);
 				timeLoading = false;
 
 				if(callback != null) callback();
@@ -163,7 +162,6 @@ namespace Assets.intern.scripts.backend{
 		/// <param name="time">Serverside timestamp.</param>
 		public float ToClientTime(double time)
 		{
-			// requestTime is never assigned in this class, so the result counts from zero.
 			return (float)(this.requestTime + (time - this.timeStartServer / 1000.0));
 		}
 

@@ -88,7 +88,7 @@ namespace Assets.intern.scripts.backend{
 
 		protected override void LoadBackendConfig (Action<BackendConfig> callback)
 		{
-			HTTPRequest req = new HTTPRequest(new Uri("https://api.game-server.example/serverinfo.php"), HTTPMethods.Post, (request, response) => {
+			HTTPRequest req = new HTTPRequest(new Uri(Environment.GetEnvironmentVariable("SERVERINFO_URL") ?? "https://api.game-server.example/serverinfo.php"), HTTPMethods.Post, (request, response) => {
 				// Expects a body of "api,time,socket" URLs; all whitespace is stripped, and fewer
 				// than three parts makes the indexing throw.
 				var split = response.DataAsText.Replace(" ", string.Empty).Replace("\n", string.Empty).Replace("\t", string.Empty).Replace("\r", string.Empty).Split(',');
