@@ -171,7 +171,9 @@ namespace Assets.intern.scripts.backend{
 		/// Callbacks can be used to get an answer of the API.
 		/// </summary>
 		public void RequestAPI(string module, string action, NameValueCollection requestParams = null, Action<JSONNode> callback = null, Action<string> errorCallback = null){
-			adapter.RequestAPI(module, action, requestParams, callback, errorCallback);
+			// The request key is made from the server time, so requests wait for the first time sync.
+			if(!ready) Ready(() => adapter.RequestAPI(module, action, requestParams, callback, errorCallback));
+			else adapter.RequestAPI(module, action, requestParams, callback, errorCallback);
 		}
 		
 		/// <summary>
@@ -187,7 +189,8 @@ namespace Assets.intern.scripts.backend{
 		public void Pull(string module, string action, NameValueCollection requestParams = null, Action<JSONNode> callback = null, string pull = "userkey", Action<string> errorCallback = null){
 			// Pull callbacks receive only the "response" entries; the whole reply is also sent to
 			// push listeners.
-			adapter.Pull(module, action, requestParams, callback, pull, errorCallback);
+			if(!ready) Ready(() => adapter.Pull(module, action, requestParams, callback, pull, errorCallback));
+			else adapter.Pull(module, action, requestParams, callback, pull, errorCallback);
 		}
 		
 		/// <summary>
