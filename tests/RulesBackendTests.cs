@@ -18,6 +18,7 @@ public class RulesAdapterTests
 		RulesPage.Fresh();
 		page = new RulesPage(() => new Backend());
 		b = page.Backend;
+		RulesPage.Answer("/time", "1700000000000");
 	}
 
 	[Fact]
