@@ -18,6 +18,9 @@ public sealed class InProcess : IDisposable
 {
 	static readonly FieldInfo root = typeof(Root).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
 	readonly object savedRoot = root.GetValue(null);
+	// The config's and dictionary's ready callbacks are static: this game's are dropped again with it.
+	static readonly List<Action>[] listeners = new[] { typeof(ServerConfig), typeof(ServerDictionary) }.Select(t => (List<Action>)t.GetField("readyListeners", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ToArray();
+	readonly Action[][] savedListeners = listeners.Select(l => l.ToArray()).ToArray();
 	readonly string prefs = Host.PlayerPrefsFile, device = Host.DeviceId, platform = Host.Platform, url = Environment.GetEnvironmentVariable("SERVERINFO_URL");
 	readonly Action<string> eval = Host.ExternalEval, output = Host.Output;
 	public readonly List<string> Output = new List<string>();
@@ -55,6 +58,7 @@ public sealed class InProcess : IDisposable
 		Host.Run(0.5f); // answers still on their way reach this game, not the next
 		Host.Reset();
 		root.SetValue(null, savedRoot);
+		for (int i = 0; i < listeners.Length; i++) { listeners[i].Clear(); listeners[i].AddRange(savedListeners[i]); }
 		File.Delete(Host.PlayerPrefsFile);
 		Host.PlayerPrefsFile = prefs;
 		Host.DeviceId = device;
