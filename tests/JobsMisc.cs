@@ -167,7 +167,7 @@ public class JobsMisc : JobTest
 			cam.fieldOfView = 35;
 			cam.transform.position = new Vector3(10, 200, 20);
 			Host.Run(0.3f);
-			// Billboard, Overlay, CustomFps, ScreenRenderTarget, TakeFieldOfView, PositionText, MoveWithInput (no axis input: stays)
+			// Billboard, Overlay, CustomFps, ScreenRenderTarget, TakeFieldOfView, PositionText, MoveWithInput (pans with the Horizontal axis)
 			var label = Root.I.Game.FleetManager.Fleets.First(f => f.UserId == 2).transform.Find("Label"); // own labels are hidden
 			Assert.True(Vector3.Distance(label.forward, cam.transform.forward) < 0.01f, "label faces " + label.forward + ", the camera " + cam.transform.forward);
 			var fog = GameObject.Find("FogOverlay");
@@ -178,6 +178,10 @@ public class JobsMisc : JobTest
 			Assert.Equal(35f, minimap.fieldOfView);
 			Assert.Equal("10 : 20", Commands.Find("UI/Game/HUD/Position").GetComponent<Text>().text);
 			Assert.Equal(new Vector3(10, 200, 20), cam.transform.position);
+			Host.SetAxis("Horizontal", 1);
+			Host.Frame();
+			Host.SetAxis("Horizontal", 0);
+			Assert.Equal(12f, cam.transform.position.x);
 			// ScaleToScreen: the target covers its parent, keeping its proportions.
 			var parent = new GameObject("Screen").AddComponent<RectTransform>();
 			parent.sizeDelta = new Vector2(1280, 720);

@@ -97,6 +97,8 @@ namespace UnityEngine
 
 		public static void PressButton(string name) { Input.next.Add("button" + name); }
 		public static void PressKey(KeyCode key) { Input.next.Add("key" + key); }
+		/// <summary>Holds an axis (Input.GetAxis) at value until it is set again.</summary>
+		public static void SetAxis(string name, float value) { Input.axes[name] = value; }
 
 		public static void Quit()
 		{

@@ -33,12 +33,13 @@ namespace UnityEngine
 	{
 		internal static readonly HashSet<string> next = new HashSet<string>();
 		static readonly HashSet<string> now = new HashSet<string>();
+		internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
 		public static Vector3 mousePosition { get; internal set; }
 		public static bool GetMouseButton(int button) { return false; }
 		public static bool GetMouseButtonUp(int button) { return now.Contains("mouse" + button); }
 		public static bool GetButtonUp(string name) { return now.Contains("button" + name); }
-		public static float GetAxis(string name) { return 0f; }
+		public static float GetAxis(string name) { return axes.TryGetValue(name, out float v) ? v : 0f; }
 		public static bool GetKey(KeyCode key) { return now.Contains("key" + key); }
 		public static bool GetKeyUp(KeyCode key) { return now.Contains("key" + key); }
 
@@ -53,6 +54,7 @@ namespace UnityEngine
 		{
 			now.Clear();
 			next.Clear();
+			axes.Clear();
 			mousePosition = Vector3.zero;
 		}
 	}
