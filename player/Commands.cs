@@ -16,6 +16,7 @@ public static class Commands
   click <path>                 press the Button at <path> (invokes its onClick)
   tap <x> <z> [right]          click the map at world point (x, z)
   key <name>                   press a virtual button for one frame (JumpToBase, JumpToMainBase, JumpToFleet, JumpToFleetBattle)
+  axis <name> <value>          hold an axis at value until it is set again, as an arrow key is held (axis Horizontal 1 pans the camera)
   send <path> <method> [arg]   SendMessage, as the web page does (send HashLoader LoadHashFromQuerystring ?hash=abc)
   wait <seconds>               let the frames run
   show                         print the active views with their texts, fields and buttons, open alerts, and the map
@@ -52,6 +53,10 @@ public static class Commands
 					break;
 				case "key":
 					Host.PressButton(rest);
+					break;
+				case "axis":
+					var ax = rest.Split(' ');
+					Host.SetAxis(ax[0], float.Parse(ax[1], Inv));
 					break;
 				case "send":
 					var sp = rest.Split(' ', 3);

@@ -16,6 +16,15 @@ public static class Program
 			GamePage.Page.Attach();
 		}
 		Scene.Build();
+		if (args.Length > 0 && args[0] == "integration-tests")
+		{
+			foreach (var result in IntegrationTests.Run())
+			{
+				Console.WriteLine(result);
+			}
+			Host.Quit();
+			Environment.Exit(0);
+		}
 
 		var lines = new ConcurrentQueue<string>();
 		var reader = new Thread(() =>

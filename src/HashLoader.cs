@@ -6,10 +6,19 @@ using UnityEngine;
 
 /// <summary>
 /// Logs in with a hash from the page query string, falling back to a normal startup if none comes
-/// within 4 seconds.
+/// within 4 seconds. Without a page to send it (any build but WebGL) it starts at once.
 /// </summary>
 public class HashLoader : MonoBehaviour
 {
+    void Start()
+    {
+        // Only the WebGL build has a page that sends the query string; elsewhere no hash can come.
+        if (Application.platform != RuntimePlatform.WebGLPlayer)
+        {
+            DefaultLoad();
+        }
+    }
+
     private bool loaded = false;
 
     /// <summary>

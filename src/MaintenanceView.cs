@@ -19,11 +19,20 @@ public class MaintenanceView : View {
 			}
 		});
 		
-		ServerDictionary.OnLoad(delegate() {
-			if (description != null) {
-				description.text = string.Format(Root.I.Dictionary["MaintenanceView.description"], Helper.FormatDate(ServerConfig.MAINTENANCE_DATE_END));
-			}		
-		});
+		ServerDictionary.OnLoad(describe);
+	}
+
+	// A Config push may move the end after the dictionary loaded, so each show reads it again.
+	protected override void OnShow() {
+		if (Root.I.Dictionary != null && Root.I.Dictionary.Ready) {
+			describe();
+		}
+	}
+
+	private void describe() {
+		if (description != null) {
+			description.text = string.Format(Root.I.Dictionary["MaintenanceView.description"], Helper.FormatDate(ServerConfig.MAINTENANCE_DATE_END));
+		}
 	}
 
 	private void Update() {

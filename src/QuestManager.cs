@@ -17,6 +17,13 @@ class QuestManager
         Root.I.Backend.On("quest", receiveQuest, "temporary");
         Root.I.Backend.On("CompleteQuest", receiveQuestComplete, "temporary");
         Root.I.Backend.On("UserQuestsIds", receiveUserQuestsIds, "temporary");
+
+        // Scene behaviours register once, in Awake: a manager made by a later map load takes over
+        // those still in the scene.
+        if (Root.I.Game.QuestManager != null)
+        {
+            behaviors.AddRange(Root.I.Game.QuestManager.behaviors.Where(a => a != null));
+        }
     }
 
     private void receiveQuest(SimpleJSON.JSONNode data)

@@ -52,7 +52,7 @@ class UnitProductionButton : MonoBehaviour
     {
         if (production == null || !check()) return;
 
-        if (!Root.I.Game.ResourceManager.Pay(production.Costs) || !enabled) return;
+        if (!enabled || !Root.I.Game.ResourceManager.Pay(production.Costs)) return;
 
         if (OnStartProduction != null)
             OnStartProduction.Invoke();

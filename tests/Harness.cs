@@ -85,12 +85,11 @@ public abstract class JobTest : IDisposable
 		server.Admin("{\"op\":\"reset\"}");
 	}
 
-	/// <summary>Starts a player; userkey pre-seeds PlayerPrefs; fast hands the page's empty query string to the HashLoader instead of its 4 s wait.</summary>
-	protected PlayerProcess Start(string userkey = null, bool fast = true, string platform = null, string deviceId = null)
+	/// <summary>Starts a player; userkey pre-seeds PlayerPrefs.</summary>
+	protected PlayerProcess Start(string userkey = null, string platform = null, string deviceId = null)
 	{
 		var p = new PlayerProcess(Server, userkey, platform, deviceId);
 		players.Add(p);
-		if (fast) p.Send("send HashLoader LoadHashFromQuerystring ?");
 		return p;
 	}
 

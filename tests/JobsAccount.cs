@@ -11,7 +11,7 @@ public class JobsAccount : JobTest
 	[Fact]
 	public void Job01_StartAndConnect()
 	{
-		var p = Start(fast: false);
+		var p = Start();
 		Assert.Contains("view Welcome", p.Show());
 		// A player logs in at once: the request waits for the connection and is sent after it.
 		p.Send("type " + Login + "Email alice@example.com");
@@ -23,17 +23,25 @@ public class JobsAccount : JobTest
 		Assert.Contains("Resources/metal: 1,000", s); // dictionary group separator
 		Assert.Contains("base 1 (100, 100) user 1 alice", s); // base prefabs load once the config is there
 		Assert.Contains(1, Online());
+
+		// Where no page can send a hash, the game starts at once: a check soon after the first frame gets its term.
+		var q = Start();
+		q.Send("wait 2");
+		q.Send("type " + Register + "Username a!");
+		q.Send("click " + Register + "RegisterButton");
+		q.WaitShow(": Invalid username. [Ok]");
 	}
 
 	[Fact]
 	public void Job02_HashLogin()
 	{
-		var p = Start(fast: false);
+		// Only the WebGL build has the page that sends the query string.
+		var p = Start(platform: "WebGLPlayer");
 		p.Send("send HashLoader LoadHashFromQuerystring ?lang=en&hash=alicehash");
 		p.WaitShow("UI/Home/Nick: alice");
 		Assert.Contains("\"userkey\":\"alice-key\"", p.Prefs);
 
-		var bad = Start(fast: false).WaitConnected();
+		var bad = Start(platform: "WebGLPlayer");
 		bad.Send("send HashLoader LoadHashFromQuerystring ?hash=nosuchhash");
 		// The game still starts: the dictionary arrives, so a register check shows its translated hint.
 		bad.Send("type " + Register + "Username a!");
@@ -48,7 +56,8 @@ public class JobsAccount : JobTest
 	{
 		var p = Start().WaitConnected();
 		foreach (var (name, mail, hint) in new[] { ("a!", "carol@example.com", "Invalid username."), ("carol", "nomail", "Invalid e-mail."),
-			("alice", "carol@example.com", "This username is taken."), ("carol", "alice@example.com", "This e-mail is already registered.") })
+			("alice", "carol@example.com", "This username is taken."), ("carol", "alice@example.com", "This e-mail is already registered."),
+			("", "carol@example.com", "Invalid username."), ("carol", "", "Invalid e-mail.") })
 		{
 			p.Send("type " + Register + "Username " + name);
 			p.Send("type " + Register + "Email " + mail);
@@ -93,6 +102,13 @@ public class JobsAccount : JobTest
 		var s = p.WaitShow(x => x.Contains("\nalert "));
 		Assert.Contains("view Welcome", s);
 		Assert.DoesNotContain("view Loading", s);
+		CloseAlerts(p);
+		// An empty form gets the same answer.
+		p.Send("type " + Login + "Email");
+		p.Send("type " + Login + "Password");
+		p.Send("click " + Login + "LoginButton");
+		Assert.Contains("view Welcome", p.WaitShow(": Wrong e-mail or password. [Ok]"));
+		p.Send("type " + Login + "Email alice@example.com");
 		p.Send("type " + Login + "Password secret");
 		p.Send("click " + Login + "LoginButton");
 		p.WaitShow("UI/Home/Nick: alice");

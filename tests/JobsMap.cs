@@ -98,6 +98,23 @@ public class JobsMap : JobTest
 		}
 		Assert.Contains("view Production", p.WaitShow(": Blueprint bought. [Ok]"));
 		Assert.Equal(2, Server.Account("alice").GetProperty("premium")[0].GetProperty("premiumfeatureid").GetInt32());
+
+		// A button shown disabled (unaffordable when the view opened) neither pays nor sends.
+		CloseAlerts(p);
+		p.Send("click UI/Production/Close");
+		Server.Admin("{\"op\":\"resources\",\"userid\":1,\"resources\":{\"metal\":40}}");
+		p.WaitShow("metal: 40");
+		OpenMenu(p, 94, "Headquarters");
+		p.Send("click " + Menu + "Production");
+		p.WaitShow(Production + "/Name: Engineer");
+		Server.Admin("{\"op\":\"resources\",\"userid\":1,\"resources\":{\"metal\":100}}");
+		p.WaitShow("metal: 100");
+		p.Send("click " + Production);
+		p.Send("click UI/Production/Close");
+		OpenMenu(p, 94, "Headquarters");
+		s = p.Show();
+		Assert.Contains(Menu + "Increase [button]: Upgrade (100)\n", s);
+		Assert.DoesNotContain("  task production", s);
 	}
 
 	[Fact]

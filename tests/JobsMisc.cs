@@ -44,7 +44,6 @@ public sealed class InProcess : IDisposable
 	{
 		var g = new InProcess(server);
 		Scene.Build();
-		GameObject.Find("HashLoader").SendMessage("LoadHashFromQuerystring", "?");
 		Assert.True(Host.RunUntil(() => Root.I.View.IsViewActive("Home") && Root.I.Game.FleetManager.Fleets.Length > 0, 20), "no start:\n" + g.Log);
 		return g;
 	}
@@ -84,7 +83,8 @@ public class JobsMisc : JobTest
 			// The scene's sound object takes its language's clips.
 			var sound = GameObject.Find("Sound").GetComponent<PlaySound>();
 			Assert.Same(Resources.Load<AudioClip>("sound_click"), sound.Clips.Single());
-			sound.Play();
+			// A click plays it.
+			Commands.Run("click UI/Home/Refresh");
 			Assert.Same(sound.Clips[0], source.lastPlayed);
 			// Selecting a fleet plays its clip through the listener's source.
 			Root.I.Game.SelelctionManager.Select(Root.I.Game.FleetManager.Fleets[0]);
@@ -143,17 +143,11 @@ public class JobsMisc : JobTest
 	[Fact]
 	public void Job35_ProjectIntegrationTests()
 	{
-		var failed = new List<string>();
-		foreach (var type in new[] { typeof(ApiControllerRequestTest), typeof(PullTest), typeof(PushbackTest) })
-			using (var g = new InProcess(Server))
-			{
-				lock (IntegrationTest.Passed) IntegrationTest.Passed.Remove(type.Name);
-				float timeout = type.GetCustomAttribute<TimeoutAttribute>().Seconds;
-				new GameObject(type.Name).AddComponent(type);
-				if (!Host.RunUntil(() => { lock (IntegrationTest.Passed) return IntegrationTest.Passed.Contains(type.Name); }, timeout))
-					failed.Add(type.Name + " did not pass within " + timeout + " s\n" + g.Log);
-			}
-		Assert.Empty(failed);
+		using (var g = new InProcess(Server))
+		{
+			Scene.Build();
+			Assert.True(new[] { "PASS ApiControllerRequestTest", "PASS PullTest", "PASS PushbackTest" }.SequenceEqual(IntegrationTests.Run()), g.Log);
+		}
 	}
 
 	[Fact]
@@ -178,9 +172,9 @@ public class JobsMisc : JobTest
 			Assert.Equal(35f, minimap.fieldOfView);
 			Assert.Equal("10 : 20", Commands.Find("UI/Game/HUD/Position").GetComponent<Text>().text);
 			Assert.Equal(new Vector3(10, 200, 20), cam.transform.position);
-			Host.SetAxis("Horizontal", 1);
+			Commands.Run("axis Horizontal 1");
 			Host.Frame();
-			Host.SetAxis("Horizontal", 0);
+			Commands.Run("axis Horizontal 0");
 			Assert.Equal(12f, cam.transform.position.x);
 			// ScaleToScreen: the target covers its parent, keeping its proportions.
 			var parent = new GameObject("Screen").AddComponent<RectTransform>();
@@ -212,20 +206,17 @@ public class JobsMisc : JobTest
 				changer.Apply();
 				Assert.Same(changer.Material, weapon.GetComponent<MeshRenderer>().material);
 			}
-			// PlayAnimation
+			// PlayAnimation: the attack-alert sign's clip.
 			var play = Commands.Find("UI/Game/HUD/AttackAlert/Sign").GetComponent<PlayAnimation>();
-			play.Animation.clip = new AnimationClip { name = "blink" };
 			play.Play();
 			Assert.True(play.Animation.isPlaying);
 			play.PlayReverse();
-			Assert.Equal(-1f, play.Animation["blink"].speed);
-			// DestroyAnimation: gone when its animation ends.
-			var anim = new GameObject("Anim");
-			anim.SetActive(false);
-			anim.AddComponent<Animation>().clip = new AnimationClip { name = "end", length = 0.3f };
-			anim.AddComponent<DestroyAnimation>();
-			anim.SetActive(true);
-			Assert.True(Host.RunUntil(() => anim == null, 2));
+			Assert.Equal(-1f, play.Animation[play.Animation.clip.name].speed);
+			// DestroyAnimation: an explosion is gone when its animation ends, before its 2 s timeout.
+			var explosion = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Explosion"));
+			float shown = Time.realtimeSinceStartup;
+			Assert.True(Host.RunUntil(() => explosion == null, 3));
+			Assert.True(Time.realtimeSinceStartup - shown < 1.9f);
 			// InstantiatePrefab places the move marker; DestroyTimeout removes it after 3 s.
 			fleet.transform.Find("MoveMarker").GetComponent<InstantiatePrefab>().InstantiateAtPosition(new Vector3(5, 0, 7));
 			var marker = GameObject.Find("TargetMarker(Clone)");

@@ -34,6 +34,11 @@ public class JobsSocial : JobTest
 		Server.Admin("{\"op\":\"push\",\"filter\":{\"userid\":1},\"packages\":[{\"action\":\"QuestMessage\",\"id\":1,\"module\":\"QuestBehavior\",\"data\":{\"goal\":\"move\"}},{\"action\":\"CompleteQuest\",\"id\":1}]}");
 		// On completion the behaviour ends and disconnects: its object goes inactive.
 		p.WaitShow(s => s.Contains("view Home") && !s.Contains("QuestBehavior"));
+		// The next map's quests drive the same behaviour.
+		Server.Admin("{\"op\":\"mapend\"}");
+		p.WaitShow("view MapEnd");
+		p.Send("click UI/MapEnd/JoinMap");
+		p.WaitShow("UI/Home/Quests/QuestBehavior/State: started");
 	}
 
 	[Fact]
@@ -91,6 +96,11 @@ public class JobsSocial : JobTest
 		var s = p.WaitShow("view Maintenance");
 		Assert.Contains("UI/Maintenance/Description: Maintenance until today " + end.ToString("HH:mm"), s);
 		Assert.DoesNotContain("view Game", s);
+		// The end is moved while the view shows: it shows the end in force.
+		end = end.AddMinutes(3);
+		Server.Admin("{\"op\":\"config\",\"key\":\"MAINTENANCE_DATE_END\",\"value\":\"" + end.ToUnixTimeSeconds() + "\"}");
+		p.WaitShow("UI/Maintenance/Description: Maintenance until today " + end.ToString("HH:mm"));
+		Server.Admin("{\"op\":\"config\",\"key\":\"MAINTENANCE_DATE_END\",\"value\":\"0\"}");
 		p.WaitShow("UI/Home/Nick: alice", 20); // reloaded once it is over
 	}
 

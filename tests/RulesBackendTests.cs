@@ -1,8 +1,9 @@
-// Rules of the backend: push dispatch and listener removal, the request queue, API replies, time, config, dictionary, hash login.
+// Rules of the backend: push dispatch and listener removal, the request queue, API replies, time, the request key, config, dictionary, hash login.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using Assets.intern.scripts.backend;
+using Assets.intern.scripts.security;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -140,6 +141,13 @@ public class RulesBackendTimeTests
 		Assert.InRange(server, 5000 + before - late - 0.001, 5000 + after - early + 0.001);
 		Assert.InRange(page.Backend.ToClientTime(5010), early + 10 - 0.001, late + 10 + 0.001);
 		Assert.InRange(page.Backend.ToClientTime(server), before - 0.01, after + 0.01);
+	}
+
+	[Fact]
+	public void TheRequestKeyIsMadeWhenValuesAreEmpty()
+	{
+		// An empty value has an empty digest; the server time picks which digests give the key's characters.
+		Assert.Matches("^[0-9a-f]{32}$", Encryption.GetKey(new[] { "", "", "", "", "", "", "", "" }));
 	}
 }
 

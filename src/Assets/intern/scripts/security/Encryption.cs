@@ -61,7 +61,10 @@ namespace Assets.intern.scripts.security
 								var val = Convert.ToDouble (sVal) / 10;
 
 								var ind = (int)Math.Floor (md5s.Length * val);
-								hash += line [ind] [i];
+								// An empty value has an empty digest, which adds no character.
+								if (i < line [ind].Length) {
+										hash += line [ind] [i];
+								}
 						}
 
 						return md5 (hash);
