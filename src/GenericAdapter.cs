@@ -225,16 +225,14 @@ internal abstract class GenericAdapter : IBackendAdapter
 		{
 			foreach(var key in listeners.Keys)
 			{
-				// With the default null, this removes only listeners that were registered with a
-				// null callback.
-				listeners[key].RemoveAll(a => a.callback == callback);
+				listeners[key].RemoveAll(a => callback == null || a.callback == callback);
 			}
 			
 			foreach(var key in idListeners.Keys)
 			{
 				foreach(var key2 in idListeners[key].Keys)
 				{
-					idListeners[key][key2].RemoveAll(a => a.callback == callback);
+					idListeners[key][key2].RemoveAll(a => callback == null || a.callback == callback);
 				}
 			}
 		}
@@ -341,8 +339,8 @@ internal abstract class GenericAdapter : IBackendAdapter
 						if(action != "response" && package["id"] != null && idListeners.ContainsKey(action) && idListeners[action].ContainsKey(package["id"].AsLong))
 						{
 							// Id-matched listeners are called in addition to the plain listeners
-							// for the same action.
-							foreach(var listener in idListeners[action][package["id"].AsLong]){
+							// for the same action, from a copy as above.
+							foreach(var listener in idListeners[action][package["id"].AsLong].ToArray()){
 								if(listener.callback != null)
 								{
 									try{

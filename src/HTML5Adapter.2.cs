@@ -3,6 +3,7 @@ using System.Text;
 using UnityEngine;
 using SimpleJSON;
 using System;
+using System.Globalization;
 
 partial class HTML5Adapter : GenericAdapter
 {
@@ -88,9 +89,10 @@ partial class HTML5Adapter : GenericAdapter
             {
                 if (callback != null)
                 {
-                    // The time endpoint must answer with a bare number; any other text makes
-                    // double.Parse throw.
-                    callback(double.Parse(response));
+                    // The time endpoint answers with a bare number; a failed request or any other
+                    // text gives NaN, which the backend takes as a failed sync.
+                    double time;
+                    callback(double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out time) ? time : double.NaN);
                 }
             }
         );

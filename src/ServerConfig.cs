@@ -398,9 +398,8 @@ class ServerConfig
         {
             get
             {
-                // float.Parse and double.Parse read the text with the thread's current culture,
-                // which decides the decimal separator.
-                return float.Parse(this.value);
+                // The server writes decimals with a dot, whatever the device's culture.
+                return float.Parse(this.value, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -411,7 +410,7 @@ class ServerConfig
         {
             get
             {
-                return double.Parse(this.value);
+                return double.Parse(this.value, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 

@@ -1,7 +1,13 @@
-// Rules of the backend: push dispatch and listener removal, the request queue, API replies, time, the request key, config, dictionary, hash login.
+// Rules of the backend: push dispatch and listener removal, the request queue, API replies, time, the request key, config, dictionary, hash login,
+// decimals under a comma culture, failures over HTTP.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using Assets.intern.scripts.backend;
 using Assets.intern.scripts.security;
 using SimpleJSON;
@@ -28,6 +34,8 @@ public class RulesAdapterTests
 		b.On("ev", d => throw new InvalidOperationException("a failing listener"));
 		b.On("ev", d => got.Add("ev" + d["id"].Value));
 		b.OnId("ev", d => got.Add("id" + d["id"].Value), 7);
+		// A listener that adds another for the same event and id neither breaks the dispatch nor runs the new one yet.
+		b.OnId("ev", d => b.OnId("ev", x => got.Add("late"), 7), 7);
 		b.On("response", d => got.Add("response"));
 		page.Push("[{'action':'ev','id':7},{'action':'ev','id':8},{'action':'response','id':7},{'id':7}]");
 		Assert.Equal(new[] { "ev7", "id7", "ev8" }, got);
@@ -55,6 +63,10 @@ public class RulesAdapterTests
 		b.OffType("temporary");
 		page.Push(all);
 		Assert.Equal(new[] { "b" }, got);
+		got.Clear();
+		b.Off();
+		page.Push(all);
+		Assert.Empty(got);
 	}
 
 	[Fact]
@@ -148,6 +160,69 @@ public class RulesBackendTimeTests
 	{
 		// An empty value has an empty digest; the server time picks which digests give the key's characters.
 		Assert.Matches("^[0-9a-f]{32}$", Encryption.GetKey(new[] { "", "", "", "", "", "", "", "" }));
+	}
+
+	[Fact]
+	public void UnderACommaCultureTheServersDecimalsAndTheKeyStayTheSame()
+	{
+		string key = Encryption.GetKey(new[] { "a", "b" });
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Assert.Equal(key, Encryption.GetKey(new[] { "a", "b" }));
+			var page = new RulesPage(() => new Backend());
+			RulesPage.Answer("/time", "5000000.5");
+			Assert.InRange(page.Backend.ServerTime, 5000, 5001);
+			RulesPage.Main.Push("[{'action':'Config','entries':{'RULES_DECIMAL':'1.5'}}]");
+			Assert.Equal(1.5f, ServerConfig.I["RULES_DECIMAL"].AsFloat);
+			Assert.Equal(1.5, ServerConfig.I["RULES_DECIMAL"].AsDouble);
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
+	}
+
+	[Fact]
+	public void OverHttpAFailedTimeSyncIsAskedAgainAndAFailedRequestReachesItsErrorCallback()
+	{
+		static int FreePort() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return port; }
+		string url = "http://127.0.0.1:" + FreePort(), dead = "http://127.0.0.1:" + FreePort();
+		var http = new HttpListener();
+		http.Prefixes.Add(url + "/");
+		http.Start();
+		int times = 0;
+		System.Threading.Tasks.Task.Run(() =>
+		{
+			while (http.IsListening)
+			{
+				HttpListenerContext c;
+				try { c = http.GetContext(); } catch (HttpListenerException) { return; }
+				string body = c.Request.Url.AbsolutePath == "/serverinfo.php" ? dead + "/api," + url + "/time," + dead + "/socket.io/" : times++ == 0 ? "soon" : "5000000";
+				c.Response.OutputStream.Write(Encoding.UTF8.GetBytes(body));
+				c.Response.Close();
+			}
+		});
+		Environment.SetEnvironmentVariable("SERVERINFO_URL", url + "/serverinfo.php");
+		try
+		{
+			var b = new Backend();
+			int ready = 0;
+			b.Ready(() => ready++);
+			Assert.True(Host.RunUntil(() => ready > 0, 10));
+			Assert.Equal(2, times);
+			Assert.InRange(b.ServerTime, 5000, 5010);
+			// The socket has no server here: the adapter is told the filters were confirmed, as its socket would.
+			object adapter = typeof(Backend).GetField("adapter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(b);
+			adapter.GetType().BaseType.GetMethod("NotifyConnect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(adapter, null);
+			string answer = null;
+			b.RequestAPI("m", "a", null, r => answer = "ok", code => answer = code);
+			Assert.True(Host.RunUntil(() => answer != null, 10));
+			Assert.Equal("ERROR_INVALID_JSON", answer);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("SERVERINFO_URL", null);
+			http.Stop();
+		}
 	}
 }
 

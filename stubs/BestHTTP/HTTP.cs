@@ -13,7 +13,6 @@ namespace BestHTTP
 
 	public class HTTPResponse
 	{
-		// Null when the request failed on the network.
 		public string DataAsText { get; private set; }
 		internal HTTPResponse(string text) { DataAsText = text; }
 	}
@@ -54,7 +53,8 @@ namespace BestHTTP
 			catch (Exception e) { error = e; }
 			Pump.Post(() => {
 				if (error != null) Debug.Log("HTTP request to " + uri + " failed: " + error.Message);
-				if (callback != null) callback(this, new HTTPResponse(text));
+				// As in the library, a request that failed on the network has no response.
+				if (callback != null) callback(this, error == null ? new HTTPResponse(text) : null);
 			});
 		}
 	}

@@ -129,6 +129,13 @@ namespace Assets.intern.scripts.backend{
 			timeLoading = true;
 
 			adapter.RequestServerTime(timeStartServer => {
+				// A failed request (NaN) keeps the last sync; the sync that makes the backend ready
+				// is asked again, as nothing else would.
+				if(double.IsNaN(timeStartServer)){
+					timeLoading = false;
+					if(callback != null) refreshServerTime(callback);
+					return;
+				}
 				// Takes the midpoint of the round trip as the moment the server read its time.
 				// Example: sent at 1000 ms and answered at 1200 ms gives 1100 ms.
 				this.timeStartClient = now + (Time.realtimeSinceStartup * 1000.0 - now) / 2;

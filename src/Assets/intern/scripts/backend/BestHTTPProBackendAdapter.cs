@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using SimpleJSON;
 using BestHTTP;
 using BestHTTP.SocketIO;
@@ -52,7 +53,8 @@ namespace Assets.intern.scripts.backend{
 		protected override void SendToApi (GenericAdapter.RequestInfo info)
 		{
 			HTTPRequest req = new HTTPRequest(new Uri(ApiURL), HTTPMethods.Post, (request, response) => {
-				ReceiveAPIResponse(info, response.DataAsText);
+				// A failed request has no response; its empty body takes the error path, as on the page.
+				ReceiveAPIResponse(info, response != null ? response.DataAsText : string.Empty);
 			});
 
 			foreach(string key in info.requestParams.Keys)
@@ -78,9 +80,10 @@ namespace Assets.intern.scripts.backend{
 		public override void RequestServerTime (Action<double> callback)
 		{
 			HTTPRequest req = new HTTPRequest(new Uri(TimeURL), HTTPMethods.Post, (request, response) => {
-				// The body must be a plain number; anything else makes Convert throw inside the
-				// callback.
-				callback(Convert.ToDouble(response.DataAsText));
+				// The body must be a plain number; a failed request or any other text gives NaN,
+				// which the backend takes as a failed sync.
+				double time;
+				callback(response != null && double.TryParse(response.DataAsText, NumberStyles.Float, CultureInfo.InvariantCulture, out time) ? time : double.NaN);
 			});
 			
 			req.Send();

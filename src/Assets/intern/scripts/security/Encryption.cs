@@ -4,6 +4,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Globalization;
 using System;
 
 
@@ -58,7 +59,7 @@ namespace Assets.intern.scripts.security
 								for (var a = 0; a <start; ++a) {
 										sVal += fixedChars [a];
 								}
-								var val = Convert.ToDouble (sVal) / 10;
+								var val = Convert.ToDouble (sVal, CultureInfo.InvariantCulture) / 10;
 
 								var ind = (int)Math.Floor (md5s.Length * val);
 								// An empty value has an empty digest, which adds no character.
