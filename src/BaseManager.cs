@@ -92,6 +92,7 @@ class BaseManager : ContainerManager {
         Base baseObj = prefab.GetComponent<Base>();
         if (baseObj == null)
         {
+            GameObject.Destroy(prefab);
             return null;
         }
 

@@ -53,9 +53,8 @@ public class Building : MonoBehaviour
     {
         var container = CounterContainer == null ? this.transform : CounterContainer;
 
-        // Without a counter container the offset (5,0,-5) is used as a position directly, not
-        // relative to the building.
-        var bcPosition = CounterContainer == null ? new Vector3(5, 0, -5) : container.transform.position;
+        // Without a counter container the tags sit at the offset (5,0,-5) from the building.
+        var bcPosition = CounterContainer == null ? container.position + new Vector3(5, 0, -5) : container.transform.position;
 
         var t = taskpositions.FirstOrDefault(a => a.task == null || a.task.TimeLeft <= 0 || (!loadingTasks.Contains(a.task) && !tasks.Values.Contains(a.task)));
         if (t == null)

@@ -15,14 +15,16 @@ public class ButtonSizeChanger : MonoBehaviour {
 	/// </summary>
 	Vector3 old_dimesion = new Vector3(1f, 1f, 1f);
 
+	bool reduced;
+
 	/// <summary>
 	/// Button verkleinern
 	/// </summary>
 	public void reducer()
 	{
-		// Saved on every call. Two reducer calls in a row give 0.7225, and enlarger then restores
-		// only 0.85.
-		this.old_dimesion = this.GetComponent<RectTransform>().localScale;
+		// Saved only while not reduced, so a second reducer call keeps the original size.
+		if (!this.reduced) this.old_dimesion = this.GetComponent<RectTransform>().localScale;
+		this.reduced = true;
 		// Only the x scale is used, so all three axes become equal.
 		float size = this.reduction_ratio * this.old_dimesion.x;
 		this.GetComponent<RectTransform>().localScale = new Vector3(size, size, size);
@@ -34,5 +36,6 @@ public class ButtonSizeChanger : MonoBehaviour {
 	public void enlarger()
 	{
 		this.GetComponent<RectTransform>().localScale = this.old_dimesion;
+		this.reduced = false;
 	}
 }

@@ -43,7 +43,7 @@ class CustomFps : MonoBehaviour
 	void Update ()
 	{
 		// Eigene FPS rendern?
-		if (this.nextReneder < Time.realtimeSinceStartup)
+		if (this.targetCamera != null && this.nextReneder < Time.realtimeSinceStartup)
 		{
 			this.targetCamera.Render();
 

@@ -308,8 +308,8 @@ public class Fleet : MonoBehaviour, IBattleItemContainer, IMovementReceiver {
 		// The unit walks out from the emitter through the gate, excluded from the base's move grid
 		// meanwhile.
 		unit.AddMoveGridExclude (spawnerBase);
-		unit.transform.rotation = Quaternion.LookRotation (spawnerBase.BaseGate.transform.position-unit.transform.position);
 		unit.transform.position = spawnerBase.UnitEmitter.transform.position;
+		unit.transform.rotation = Quaternion.LookRotation (spawnerBase.BaseGate.transform.position-unit.transform.position);
 		unit.MoveTo (spawnerBase.BaseGate);
 		unit.MoveTo (finalPosition);
 
@@ -320,12 +320,12 @@ public class Fleet : MonoBehaviour, IBattleItemContainer, IMovementReceiver {
 			}
 		});
 
+		// Set before fogOfWarItem.Receive, so the fog gets the new radius.
+		Radius = data ["radius"].AsInt;
+
 		if (fogOfWarItem != null) {
 			fogOfWarItem.Receive (fractionid, viewRange, radius);
 		}
-
-		// Set after fogOfWarItem.Receive, so the fog gets the previous radius.
-		Radius = data ["radius"].AsInt;
 	}
 
 	/// <summary>

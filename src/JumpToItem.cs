@@ -135,9 +135,9 @@ public abstract class JumpToItem : MonoBehaviour
                     continue;
                 }
 
-                // New items take the next index, so they come after the existing order in the
-                // cycle.
-                items.Add(new Item() { Index = items.Count, Target = item });
+                // New items take the index after the highest, so they come after the existing order
+                // in the cycle.
+                items.Add(new Item() { Index = items.Count > 0 ? items.Max(a => a.Index) + 1 : 0, Target = item });
             }
 
             items.RemoveAll(a => !currentItems.Contains(a.Target));

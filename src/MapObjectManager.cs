@@ -37,7 +37,7 @@ class MapObjectManager : ContainerManager {
 			}
 			json += "{\"maptypeid\": 1,";
 			json += "\"mapobjectdataid\": " + obj.MapObjectDataId + ",";
-			json += "\"rotation\": " + obj.transform.localRotation.eulerAngles.y + ",";
+			json += "\"rotation\": " + obj.transform.localRotation.eulerAngles.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
 			// Positions are rounded to whole units, but rotation is sent unrounded.
 			json += "\"x\": " + Mathf.RoundToInt(obj.transform.position.x) + ",";
 			json += "\"y\": " + Mathf.RoundToInt(obj.transform.position.z) + "}";
@@ -79,9 +79,13 @@ class MapObjectManager : ContainerManager {
 			return;		
 		}
 
-		// The prefab is chosen by object name, so each name needs a matching mapobject_ resource.
+		// The prefab is chosen by object name; a name without a mapobject_ resource is skipped too.
 		string prefabname = "mapobject_" + mapobjectdata["name"].Value;
-		GameObject go = (GameObject)GameObject.Instantiate (Resources.Load<GameObject> (prefabname));	
+		GameObject prefab = Resources.Load<GameObject> (prefabname);
+		if (prefab == null) {
+			return;
+		}
+		GameObject go = (GameObject)GameObject.Instantiate (prefab);	
 
 		go.transform.SetParent (Container.transform);
 

@@ -64,7 +64,7 @@ public class MovementController : MonoBehaviour {
 		}
 	}
 
-	public void RemoveExclude(Fleet fleet) {
+	public void RemoveIncludeFleetUnit(Fleet fleet) {
 		lock (includeFleetUnit) {
 			if (includeFleetUnit.Contains(fleet)) {
 				includeFleetUnit.Remove (fleet);		
@@ -288,7 +288,9 @@ public class MovementController : MonoBehaviour {
 					newpath.Add(path[i-1]);
 				}
 
-				newpath.Add(path[i]);
+				if (!newpath.Contains(path[i])) {
+					newpath.Add(path[i]);
+				}
 			} else {
 				newpath.Add(path[i]);
 			}

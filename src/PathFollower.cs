@@ -104,8 +104,8 @@ public class PathFollower : MonoBehaviour
                 }
 
                 // A target under one unit from the previous one keeps the previous waypoint, so a
-                // duplicate does not restart the move.
-                if (curWp == prevTarget || (prevTarget != null && Vector3.Distance(curWp.Target, prevTarget.Target) < 1))
+                // duplicate does not restart the move; a finished waypoint is not played again.
+                if (prevTarget != this.prevTarget && (curWp == prevTarget || (prevTarget != null && Vector3.Distance(curWp.Target, prevTarget.Target) < 1)))
                 {
                     currentTarget = prevTarget;
                     return;

@@ -16,7 +16,7 @@ class ProductionManager
 
     public UnitProduction GetProduction(long id)
     {
-        return production[id];
+        return production.ContainsKey(id) ? production[id] : null;
     }
 
     private void receiveProduction(SimpleJSON.JSONNode nodes)

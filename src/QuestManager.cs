@@ -55,9 +55,7 @@ class QuestManager
 
             foreach (var item in data.Childs)
             {
-                // Ids are read with AsInt here, while other handlers use AsLong, so ids beyond the
-                // int range would not match.
-                long questid = item.AsInt;
+                long questid = item.AsLong;
 
                 // Entferne diesen Quest aus der Liste
                 if (allQuestids.Contains(questid))

@@ -29,6 +29,7 @@ public class ScreenRenderTarget : MonoBehaviour {
 			this.camera.targetTexture = null;
 
 			otexture.Release();
+			Destroy(otexture);
 		}
 
 		// One fifth of the screen with no depth buffer, e.g. 1920x1080 gives 384x216.

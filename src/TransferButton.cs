@@ -31,6 +31,8 @@ public class TransferButton : TaskBtn {
 
 	protected override void Format(Building building) {
 		base.Format(building);
+		FromValue.color = Color.white;
+		ToValue.color = Color.white;
 				
 		FromValue.text = Helper.FormatNumber(building.Data["transferAmount"].AsDouble);
 		// From shows the amount paid; To shows the value received.

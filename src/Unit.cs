@@ -356,7 +356,7 @@ public class Unit : MonoBehaviour, IBattleObject, IMovementReceiver
         {
             onDie.Invoke();
         }
-        if (onUserDie != null && this.UserId == Root.I.UserId)
+        if (onUserDie != null && fleet != null && this.UserId == Root.I.UserId)
         {
             onUserDie.Invoke();
         }

@@ -22,6 +22,7 @@ public class UnitPremiumView : View
             if (sprite != null)
             {
                 Icon.sprite = sprite;
+                Icon.gameObject.SetActive(true);
             }
             else
             {

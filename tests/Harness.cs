@@ -85,10 +85,10 @@ public abstract class JobTest : IDisposable
 		server.Admin("{\"op\":\"reset\"}");
 	}
 
-	/// <summary>Starts a player; userkey pre-seeds PlayerPrefs.</summary>
-	protected PlayerProcess Start(string userkey = null, string platform = null, string deviceId = null)
+	/// <summary>Starts a player; userkey pre-seeds PlayerPrefs; locale (e.g. de_DE.UTF-8) sets the device's culture.</summary>
+	protected PlayerProcess Start(string userkey = null, string platform = null, string deviceId = null, string locale = null)
 	{
-		var p = new PlayerProcess(Server, userkey, platform, deviceId);
+		var p = new PlayerProcess(Server, userkey, platform, deviceId, locale);
 		players.Add(p);
 		return p;
 	}
@@ -153,7 +153,7 @@ public sealed class PlayerProcess : IDisposable
 	public readonly string PrefsFile = Path.GetTempFileName();
 	public readonly string DeviceId = "dev-" + Guid.NewGuid().ToString("N").Substring(0, 12);
 
-	public PlayerProcess(ServerFixture server, string userkey = null, string platform = null, string deviceId = null)
+	public PlayerProcess(ServerFixture server, string userkey = null, string platform = null, string deviceId = null, string locale = null)
 	{
 		DeviceId = deviceId ?? DeviceId;
 		File.WriteAllText(PrefsFile, userkey == null ? "{}" : "{\"userkey\":\"" + userkey + "\"}");
@@ -162,6 +162,7 @@ public sealed class PlayerProcess : IDisposable
 		psi.Environment["PLAYERPREFS_FILE"] = PrefsFile;
 		psi.Environment["DEVICE_ID"] = DeviceId;
 		if (platform != null) psi.Environment["PLATFORM"] = platform;
+		if (locale != null) psi.Environment["LC_ALL"] = locale;
 		p = Process.Start(psi);
 		DataReceivedEventHandler add = (s, e) => { if (e.Data != null) lock (output) output.Append(e.Data).Append('\n'); };
 		p.OutputDataReceived += add;

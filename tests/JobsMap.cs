@@ -115,6 +115,12 @@ public class JobsMap : JobTest
 		s = p.Show();
 		Assert.Contains(Menu + "Increase [button]: Upgrade (100)\n", s);
 		Assert.DoesNotContain("  task production", s);
+
+		// Production data that lacks one of the building's units: the view lists the others.
+		Server.Push("{\"action\":\"Production\",\"productions\":[{\"id\":3,\"name\":\"engineer\",\"costs\":{\"metal\":50},\"requiredStep\":1,\"unitdataid\":3,\"premiumfeatureid\":0}]}");
+		p.Send("wait 1");
+		p.Send("click " + Menu + "Production");
+		p.WaitShow(x => x.Contains(Production + "/Name: Engineer") && !x.Contains("Artillery"));
 	}
 
 	[Fact]
@@ -266,14 +272,16 @@ public class JobsMap : JobTest
 	[Fact]
 	public void Job30_MapObjects()
 	{
-		var p = Alice();
-		Assert.Contains("mapobject 1 rock (130, 130)\nmapobject 2 rock (250, 230)\nmapobject 3 tree (70, 140)\n", p.Show());
-		Server.Push("{\"action\":\"MapObjects\",\"objects\":[{\"id\":1,\"mapobjectdataid\":1,\"x\":50,\"y\":60,\"rotation\":0,\"mapobjectdata\":{\"name\":\"rock\",\"radius\":8,\"solid\":true}},"
+		// On a device whose culture writes decimals with a comma, the upload still sends valid JSON.
+		var p = Start("alice-key", locale: "de_DE.UTF-8");
+		Assert.Contains("mapobject 1 rock (130, 130)\nmapobject 2 rock (250, 230)\nmapobject 3 tree (70, 140)\n", p.WaitShow("UI/Home/Nick: alice"));
+		Server.Push("{\"action\":\"MapObjects\",\"objects\":[{\"id\":1,\"mapobjectdataid\":1,\"x\":50,\"y\":60,\"rotation\":90.5,\"mapobjectdata\":{\"name\":\"rock\",\"radius\":8,\"solid\":true}},"
 			+ "{\"id\":2,\"mapobjectdataid\":2,\"x\":70,\"y\":140,\"rotation\":0,\"mapobjectdata\":{\"name\":\"tree\",\"radius\":3,\"solid\":false}}]}");
 		Assert.DoesNotContain("(250, 230)", p.WaitShow("mapobject 1 rock (50, 60)"));
 		p.Send("click UI/Game/HUD/UploadMapData");
 		p.WaitShow(": done [Ok]");
-		var objects = Server.State().RootElement.GetProperty("objects").EnumerateArray().Select(o => o.GetProperty("mapobjectdataid") + "@" + o.GetProperty("x") + "," + o.GetProperty("y")).OrderBy(x => x);
-		Assert.Equal(new[] { "1@50,60", "2@70,140" }, objects);
+		var objects = Server.State().RootElement.GetProperty("objects").EnumerateArray().ToArray();
+		Assert.Equal(new[] { "1@50,60", "2@70,140" }, objects.Select(o => o.GetProperty("mapobjectdataid") + "@" + o.GetProperty("x") + "," + o.GetProperty("y")).OrderBy(x => x));
+		Assert.InRange(objects.Single(o => o.GetProperty("x").GetInt32() == 50).GetProperty("rotation").GetDouble(), 90.4, 90.6);
 	}
 }

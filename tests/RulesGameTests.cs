@@ -352,5 +352,12 @@ public class RulesJumpTests
 		Press();
 		Assert.Equal(new float[] { 200, 300, 100, 400, 200 }, seen);
 		Assert.Equal(new Vector3(200, 50, -25), cam.transform.position);
+		// A base lost in one jump and one gained before the next: the new one still comes in the cycle.
+		main.Bases((13, 300, 2));
+		Press();
+		main.Bases((16, 500, 1));
+		Press();
+		Press();
+		Assert.Equal(new float[] { 100, 400, 500 }, seen.Skip(5));
 	}
 }

@@ -52,6 +52,18 @@ public class RulesPathTests
 	}
 
 	[Fact]
+	public void AWaypointUnderOneUnitFromTheFinishedOneStillPlays()
+	{
+		PathFollower follower = Follower();
+		int reached = 0;
+		follower.OnWaypointComplete.AddListener(() => reached++);
+		follower.AddWaypoits(new[] { At(10, 0.3), At(10.5f, 0.6) });
+		Assert.True(Host.RunUntil(() => !follower.IsPlaying, 5));
+		Assert.Equal(new Vector3(10.5f, 0, 0), follower.transform.position);
+		Assert.Equal(2, reached);
+	}
+
+	[Fact]
 	public void AnAllPastBatchPlacesTheObjectAtItsLastWaypointUnlessItIsOlder()
 	{
 		PathFollower follower = Follower();
