@@ -15,6 +15,9 @@ public class ButtonSizeChanger : MonoBehaviour {
 	/// </summary>
 	Vector3 old_dimesion = new Vector3(1f, 1f, 1f);
 
+	/// <summary>
+	/// Ob der Button verkleinert ist
+	/// </summary>
 	bool reduced;
 
 	/// <summary>

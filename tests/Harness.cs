@@ -27,10 +27,7 @@ public sealed class ServerFixture : IDisposable
 
 	public ServerFixture()
 	{
-		var l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		Port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
+		Port = FreePort();
 		var dir = Path.Combine(Repo, "stubs", "GameServer");
 		if (!Directory.Exists(Path.Combine(dir, "node_modules")))
 			Process.Start(new ProcessStartInfo("npm", "install --no-package-lock --no-audit --no-fund") { WorkingDirectory = dir }).WaitForExit();
@@ -45,6 +42,16 @@ public sealed class ServerFixture : IDisposable
 	}
 
 	public string Url => "http://127.0.0.1:" + Port;
+
+	/// <summary>A loopback port that nothing listens on.</summary>
+	public static int FreePort()
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
 
 	public JsonElement Admin(string json)
 	{

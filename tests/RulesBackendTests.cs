@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using Assets.intern.scripts.backend;
@@ -184,8 +183,7 @@ public class RulesBackendTimeTests
 	[Fact]
 	public void OverHttpAFailedTimeSyncIsAskedAgainAndAFailedRequestReachesItsErrorCallback()
 	{
-		static int FreePort() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return port; }
-		string url = "http://127.0.0.1:" + FreePort(), dead = "http://127.0.0.1:" + FreePort();
+		string url = "http://127.0.0.1:" + ServerFixture.FreePort(), dead = "http://127.0.0.1:" + ServerFixture.FreePort();
 		var http = new HttpListener();
 		http.Prefixes.Add(url + "/");
 		http.Start();
