@@ -65,12 +65,12 @@ internal class UserManager
 
 	public UserManager()
 	{
-		Root.I.Backend.On("UserData", new System.Action<JSONNode>(this.receiveUserData), "temporary");
-		Root.I.Backend.On("HomePosition", new System.Action<JSONNode>(this.receiveHomePosition), "temporary");
-		Root.I.Backend.On("UserPremium", new System.Action<JSONNode>(this.receiveUserPremium), "temporary");
-		Root.I.Backend.On("Premium", new System.Action<JSONNode>(this.receivePremium), "temporary");
-		Root.I.Backend.On("Offline", new System.Action<JSONNode>(this.receiveOffline), "temporary");
-		Root.I.Backend.On("RemoveUser", new System.Action<JSONNode>(this.removeUser), "temporary");
+		Root.I.Backend.On("UserData", this.receiveUserData, "temporary");
+		Root.I.Backend.On("HomePosition", this.receiveHomePosition, "temporary");
+		Root.I.Backend.On("UserPremium", this.receiveUserPremium, "temporary");
+		Root.I.Backend.On("Premium", this.receivePremium, "temporary");
+		Root.I.Backend.On("Offline", this.receiveOffline, "temporary");
+		Root.I.Backend.On("RemoveUser", this.removeUser, "temporary");
 	}
 
 	/// <summary>
@@ -79,17 +79,17 @@ internal class UserManager
 	/// </summary>
 	private void receiveOffline(JSONNode data)
 	{
-		long num = data["userid"].AsLong;
-		if (num == Root.I.UserId)
+		long userid = data["userid"].AsLong;
+		if (userid == Root.I.UserId)
 		{
 			Root.I.View.Switch("Offline");
 			return;
 		}
-		foreach (Fleet current in Root.I.Game.FleetManager.Fleets)
+		foreach (Fleet fleet in Root.I.Game.FleetManager.Fleets)
 		{
-			if (current.UserId == num)
+			if (fleet.UserId == userid)
 			{
-				Root.I.Game.FleetManager.Remove(current.Id);
+				Root.I.Game.FleetManager.Remove(fleet.Id);
 			}
 		}
 	}
@@ -100,43 +100,43 @@ internal class UserManager
 	/// </summary>
 	private void removeUser(JSONNode data)
 	{
-		long num = data["userid"].AsLong;
+		long userid = data["userid"].AsLong;
 		BaseManager baseManager = Root.I.Game.BaseManager;
 		FleetManager fleetManager = Root.I.Game.FleetManager;
 		BattleManager battleManager = Root.I.Game.BattleManager;
-		if (num == Root.I.UserId)
+		if (userid == Root.I.UserId)
 		{
 			Root.I.View.Switch("Offline");
 			return;
 		}
-		foreach (Fleet current in Root.I.Game.FleetManager.Fleets)
+		foreach (Fleet fleet in Root.I.Game.FleetManager.Fleets)
 		{
-			if (current.UserId == num)
+			if (fleet.UserId == userid)
 			{
-				fleetManager.Remove(current.Id);
+				fleetManager.Remove(fleet.Id);
 			}
 		}
-		foreach (Base current2 in (from a in baseManager.Bases
-		where a.UserId == num
+		foreach (Base userBase in (from a in baseManager.Bases
+		where a.UserId == userid
 		select a))
 		{
 			// A main base first unregisters every building weapon from the BattleManager, then
 			// removes the base. Any other base type is converted to owner 0 with an empty name and
 			// stays on the map.
-			if (current2.BaseType == Base.EBaseType.Main)
+			if (userBase.BaseType == Base.EBaseType.Main)
 			{
-				foreach (Building current3 in current2.Buildings)
+				foreach (Building building in userBase.Buildings)
 				{
-					foreach (BuildingWeapon current4 in current3.Weapons)
+					foreach (BuildingWeapon weapon in building.Weapons)
 					{
-						battleManager.Unrigster(current4.BattleItem);
+						battleManager.Unrigster(weapon.BattleItem);
 					}
 				}
-				baseManager.Remove(current2.Id);
+				baseManager.Remove(userBase.Id);
 			}
 			else
 			{
-				current2.Convert(0L, string.Empty, 0L);
+				userBase.Convert(0L, string.Empty, 0L);
 			}
 		}
 	}
@@ -158,9 +158,9 @@ internal class UserManager
 	private void receivePremium(JSONNode data)
 	{
 		List<PremiumFeature> list = new List<PremiumFeature>();
-		foreach (JSONNode current in data["features"].Childs)
+		foreach (JSONNode feature in data["features"].Childs)
 		{
-			list.Add(new PremiumFeature(current));
+			list.Add(new PremiumFeature(feature));
 		}
 		this.premium = list.ToArray();
 	}
@@ -171,9 +171,9 @@ internal class UserManager
 	private void receiveUserPremium(JSONNode data)
 	{
 		List<UserPremiumFeature> list = new List<UserPremiumFeature>();
-		foreach (JSONNode current in data["features"].Childs)
+		foreach (JSONNode feature in data["features"].Childs)
 		{
-			list.Add(new UserPremiumFeature(current));
+			list.Add(new UserPremiumFeature(feature));
 		}
 		this.userPremium = list.ToArray();
 	}
