@@ -19,10 +19,8 @@ public class ViewManager
 	/// </summary>
 	public void Show(string name)
 	{
-		View[] array = this.views;
-		for (int i = 0; i < array.Length; i++)
+		foreach (View view in this.views)
 		{
-			View view = array[i];
 			if (view.name == name)
 			{
 				view.Show();
@@ -33,10 +31,8 @@ public class ViewManager
 
 	public void Hide(string name)
 	{
-		View[] array = this.views;
-		for (int i = 0; i < array.Length; i++)
+		foreach (View view in this.views)
 		{
-			View view = array[i];
 			if (view.name == name)
 			{
 				view.Hide();
@@ -51,10 +47,8 @@ public class ViewManager
 	/// </summary>
 	public void Switch(string name)
 	{
-		View[] array = this.views;
-		for (int i = 0; i < array.Length; i++)
+		foreach (View view in this.views)
 		{
-			View view = array[i];
 			view.Hide();
 			if (view.name == name)
 			{
@@ -68,10 +62,8 @@ public class ViewManager
 	/// </summary>
 	public void Toggle(string name)
 	{
-		View[] array = this.views;
-		for (int i = 0; i < array.Length; i++)
+		foreach (View view in this.views)
 		{
-			View view = array[i];
 			if (view.name == name)
 			{
 				if (view.Active)
@@ -88,10 +80,8 @@ public class ViewManager
 
 	public bool IsViewActive(string name)
 	{
-		View[] array = this.views;
-		for (int i = 0; i < array.Length; i++)
+		foreach (View view in this.views)
 		{
-			View view = array[i];
 			if (view.name == name)
 			{
 				return view.Active;
@@ -105,16 +95,14 @@ public class ViewManager
 	/// </summary>
 	public T Get<T>() where T : View
 	{
-		View[] array = this.views;
-		for (int i = 0; i < array.Length; i++)
+		foreach (View view in this.views)
 		{
-			View view = array[i];
 			if (view is T)
 			{
 				return view as T;
 			}
 		}
-		return (T)((object)null);
+		return null;
 	}
 
 	/// <summary>
@@ -123,10 +111,8 @@ public class ViewManager
 	public void Load(View[] views)
 	{
 		this.views = views;
-		View[] array = this.views;
-		for (int i = 0; i < array.Length; i++)
+		foreach (View view in this.views)
 		{
-			View view = array[i];
 			view.Load();
 		}
 	}
