@@ -247,7 +247,7 @@ public sealed class PlayerProcess : IDisposable
 
 	/// <summary>
 	/// Waits until the game has had time to reach the server (nothing on screen tells it): input that makes a
-	/// request before then stops the start (fault recorded by Job01). A fresh player stores its device key then.
+	/// request before then stops the start (fault recorded by StartAndConnect). A fresh player stores its device key then.
 	/// </summary>
 	public PlayerProcess WaitConnected()
 	{

@@ -1,4 +1,4 @@
-// Job tests 1-9: start, the ways in, the account settings, entering the map and switching views.
+// Job tests: start, the ways in, the account settings, entering the map and switching views.
 using System.Linq;
 using Xunit;
 
@@ -9,7 +9,7 @@ public class JobsAccount : JobTest
 	const string Register = "UI/Welcome/Register/", Signin = "UI/Welcome/Signin/", Login = "UI/Welcome/Login/";
 
 	[Fact]
-	public void Job01_StartAndConnect()
+	public void StartAndConnect()
 	{
 		var p = Start();
 		Assert.Contains("view Welcome", p.Show());
@@ -33,7 +33,7 @@ public class JobsAccount : JobTest
 	}
 
 	[Fact]
-	public void Job02_HashLogin()
+	public void HashLogin()
 	{
 		// Only the WebGL build has the page that sends the query string.
 		var p = Start(platform: "WebGLPlayer");
@@ -52,7 +52,7 @@ public class JobsAccount : JobTest
 	}
 
 	[Fact]
-	public void Job03_Register()
+	public void RegisterWithUsernameAndEmail()
 	{
 		var p = Start().WaitConnected();
 		foreach (var (name, mail, hint) in new[] { ("a!", "carol@example.com", "Invalid username."), ("carol", "nomail", "Invalid e-mail."),
@@ -74,7 +74,7 @@ public class JobsAccount : JobTest
 	}
 
 	[Fact]
-	public void Job04_SigninWithUsername()
+	public void SigninWithUsername()
 	{
 		var p = Start().WaitConnected();
 		p.Send("type " + Signin + "Username alice");
@@ -93,7 +93,7 @@ public class JobsAccount : JobTest
 	}
 
 	[Fact]
-	public void Job05_LoginWithPassword()
+	public void LoginWithPassword()
 	{
 		var p = Start().WaitConnected();
 		p.Send("type " + Login + "Email alice@example.com");
@@ -116,7 +116,7 @@ public class JobsAccount : JobTest
 	}
 
 	[Fact]
-	public void Job06_ChangeLoginAndConnectAccount()
+	public void ChangeLoginAndConnectAccount()
 	{
 		var p = Alice();
 		p.Send("click UI/Game/HUD/SettingsButton");
@@ -142,7 +142,7 @@ public class JobsAccount : JobTest
 	}
 
 	[Fact]
-	public void Job07_Logout()
+	public void Logout()
 	{
 		var p = Alice();
 		p.Send("click UI/Game/HUD/SettingsButton");
@@ -162,7 +162,7 @@ public class JobsAccount : JobTest
 	}
 
 	[Fact]
-	public void Job08_EnterMap()
+	public void EnterMap()
 	{
 		var p = Alice();
 		var s = p.Show();
@@ -177,7 +177,7 @@ public class JobsAccount : JobTest
 	}
 
 	[Fact]
-	public void Job09_SwitchViews()
+	public void SwitchViews()
 	{
 		var p = Alice();
 		p.Send("click UI/Game/HUD/HighscoreButton");

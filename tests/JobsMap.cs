@@ -1,4 +1,4 @@
-// Job tests 10-18, 28 and 30: what is on the map and what a player does there.
+// Job tests: what is on the map and what a player does there.
 using System;
 using System.Linq;
 using System.Text.Json;
@@ -18,7 +18,7 @@ public class JobsMap : JobTest
 	JsonElement Fleet(int id) => Server.State().RootElement.GetProperty("fleets").EnumerateArray().First(f => f.GetProperty("id").GetInt32() == id);
 
 	[Fact]
-	public void Job10_BasesOnTheMap()
+	public void BasesOnTheMap()
 	{
 		var p = Alice();
 		var s = p.Show();
@@ -36,7 +36,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job11_BuildingTasks()
+	public void BuildingTasks()
 	{
 		var p = Alice();
 		CloseHome(p);
@@ -65,7 +65,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job12_ProduceUnits()
+	public void ProduceUnits()
 	{
 		var p = Alice();
 		CloseHome(p);
@@ -124,7 +124,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job13_FleetsOnTheMap()
+	public void FleetsOnTheMap()
 	{
 		var p = Alice();
 		var s = p.Show();
@@ -137,7 +137,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job14_SelectAndMoveFleet()
+	public void SelectAndMoveFleet()
 	{
 		var p = Alice();
 		CloseHome(p);
@@ -167,7 +167,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job15_Fight()
+	public void Fight()
 	{
 		var p = Alice();
 		CloseHome(p);
@@ -182,7 +182,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job16_TakeOverBase()
+	public void TakeOverBase()
 	{
 		var p = Alice();
 		CloseHome(p);
@@ -210,7 +210,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job17_FogOfWar()
+	public void FogOfWar()
 	{
 		var p = Alice();
 		CloseHome(p);
@@ -225,7 +225,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job18_Resources()
+	public void Resources()
 	{
 		var p = Alice();
 		Assert.Contains("Resources/metal: 1,000\nUI/Game/HUD/Resources/oil: 500\nUI/Game/HUD/Resources/diamonds: 30\n", p.Show());
@@ -239,7 +239,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job28_JumpKeys()
+	public void JumpKeys()
 	{
 		var p = Alice();
 		CloseHome(p);
@@ -270,7 +270,7 @@ public class JobsMap : JobTest
 	}
 
 	[Fact]
-	public void Job30_MapObjects()
+	public void MapObjects()
 	{
 		// On a device whose culture writes decimals with a comma, the upload still sends valid JSON.
 		var p = Start("alice-key", locale: "de_DE.UTF-8");

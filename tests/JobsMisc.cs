@@ -1,4 +1,4 @@
-// Job tests 31-36: sound, texts, the store, the WebGL transport, the project's integration tests and the scene helpers.
+// Job tests: sound, texts, the store, the WebGL transport, the project's integration tests and the scene helpers.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -75,7 +75,7 @@ public class JobsMisc : JobTest
 	static void Set(object target, string field, object value) => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
 	[Fact]
-	public void Job31_Sound()
+	public void Sound()
 	{
 		using (InProcess.Game(Server))
 		{
@@ -93,7 +93,7 @@ public class JobsMisc : JobTest
 	}
 
 	[Fact]
-	public void Job32_LocalizedTextsAndNumbers()
+	public void LocalizedTextsAndNumbers()
 	{
 		var p = Alice();
 		Assert.Contains("UI/Home/LeagueLabel: League\n", p.Show()); // the scene's label is empty until the term arrives
@@ -108,7 +108,7 @@ public class JobsMisc : JobTest
 	}
 
 	[Fact]
-	public void Job33_InAppPurchase()
+	public void InAppPurchase()
 	{
 		using (var g = new InProcess(Server))
 		{
@@ -126,7 +126,7 @@ public class JobsMisc : JobTest
 	}
 
 	[Fact]
-	public void Job34_WebGLTransport()
+	public void WebGLTransport()
 	{
 		var p = Start("alice-key", platform: "WebGLPlayer");
 		var s = p.WaitShow("UI/Home/Nick: alice", 30);
@@ -141,7 +141,7 @@ public class JobsMisc : JobTest
 	}
 
 	[Fact]
-	public void Job35_ProjectIntegrationTests()
+	public void ProjectIntegrationTests()
 	{
 		using (var g = new InProcess(Server))
 		{
@@ -151,7 +151,7 @@ public class JobsMisc : JobTest
 	}
 
 	[Fact]
-	public void Job36_SceneHelpers()
+	public void SceneHelpers()
 	{
 		using (var g = InProcess.Game(Server))
 		{

@@ -1,4 +1,4 @@
-// Job tests 19-27 and 29: other players, the map's course and what the operator decides.
+// Job tests: other players, the map's course and what the operator decides.
 using System;
 using System.Linq;
 using Xunit;
@@ -10,7 +10,7 @@ public class JobsSocial : JobTest
 	const string Chat = "UI/Game/HUD/Chat/";
 
 	[Fact]
-	public void Job19_Chat()
+	public void ChatMessage()
 	{
 		var a = Alice();
 		var b = Start("bob-key");
@@ -25,7 +25,7 @@ public class JobsSocial : JobTest
 	}
 
 	[Fact]
-	public void Job20_Quests()
+	public void Quests()
 	{
 		var p = Alice();
 		// The quest ids arrive with the map, the quest is fetched and its behaviour connects and starts.
@@ -42,7 +42,7 @@ public class JobsSocial : JobTest
 	}
 
 	[Fact]
-	public void Job21_Highscore()
+	public void Highscore()
 	{
 		var p = Alice();
 		p.Send("click UI/Game/HUD/HighscoreButton");
@@ -56,7 +56,7 @@ public class JobsSocial : JobTest
 	}
 
 	[Fact]
-	public void Job22_MapScore()
+	public void MapScore()
 	{
 		var p = Alice();
 		Assert.Contains("MapScore/f1: 1,200\nUI/Game/HUD/MapScore/f2: 900\n", p.Show());
@@ -65,7 +65,7 @@ public class JobsSocial : JobTest
 	}
 
 	[Fact]
-	public void Job23_MapEndAndNextMap()
+	public void MapEndAndNextMap()
 	{
 		var p = Alice();
 		Server.Admin("{\"op\":\"mapend\",\"winnerFraction\":1}");
@@ -81,14 +81,14 @@ public class JobsSocial : JobTest
 	}
 
 	[Fact]
-	public void Job24_Ban()
+	public void Ban()
 	{
 		Server.Admin("{\"op\":\"ban\",\"userid\":1}");
 		Start("alice-key").WaitShow("view Ban");
 	}
 
 	[Fact]
-	public void Job25_Maintenance()
+	public void Maintenance()
 	{
 		var end = DateTimeOffset.Now.AddSeconds(8);
 		Server.Admin("{\"op\":\"config\",\"key\":\"MAINTENANCE_DATE_END\",\"value\":\"" + end.ToUnixTimeSeconds() + "\"}");
@@ -105,7 +105,7 @@ public class JobsSocial : JobTest
 	}
 
 	[Fact]
-	public void Job26_ClientUpdate()
+	public void ClientUpdate()
 	{
 		Server.Admin("{\"op\":\"config\",\"key\":\"LAST_CLIENT_VERSION\",\"value\":\"2\"}");
 		var p = Start("alice-key");
@@ -115,7 +115,7 @@ public class JobsSocial : JobTest
 	}
 
 	[Fact]
-	public void Job27_OfflineAndRemovedPlayers()
+	public void OfflineAndRemovedPlayers()
 	{
 		var p = Alice();
 		Server.Admin("{\"op\":\"offline\",\"userid\":2}");
@@ -136,7 +136,7 @@ public class JobsSocial : JobTest
 	}
 
 	[Fact]
-	public void Job29_AttackAlert()
+	public void AttackAlert()
 	{
 		var p = Alice();
 		const string sign = "UI/Game/HUD/AttackAlert/Sign: Under attack!";
