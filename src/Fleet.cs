@@ -198,10 +198,10 @@ public class Fleet : MonoBehaviour, IBattleItemContainer, IMovementReceiver {
 	/// </summary>
 	void prepareMove(JSONNode data){
 		List<Waypoint> points = new List<Waypoint> ();
-		foreach (JSONNode points_JSON in data ["waypoints"].Childs) {
+		foreach (JSONNode pointData in data ["waypoints"].Childs) {
 			Waypoint insert = new Waypoint ();
-			insert.Delay = ((double)points_JSON ["delay"].AsDouble) / 1000;
-			insert.Target = new Vector3 (points_JSON ["x"].AsFloat, 0, points_JSON ["y"].AsFloat);
+			insert.Delay = pointData ["delay"].AsDouble / 1000;
+			insert.Target = new Vector3 (pointData ["x"].AsFloat, 0, pointData ["y"].AsFloat);
 			points.Add (insert);
 		}
 
@@ -239,7 +239,7 @@ public class Fleet : MonoBehaviour, IBattleItemContainer, IMovementReceiver {
 			return;
 		}
 		// The server date is in milliseconds; waypoints and PathFollower work in seconds.
-		double atime = ((double)data ["date"].AsDouble) / 1000;
+		double atime = data ["date"].AsDouble / 1000;
 		foreach (Waypoint wp in preparedPath) {
 			wp.StartMove (atime);
 		}
@@ -276,12 +276,12 @@ public class Fleet : MonoBehaviour, IBattleItemContainer, IMovementReceiver {
 
 	private void AddPath(JSONNode data){
 		List<Waypoint> points = new List<Waypoint> ();
-		foreach (JSONNode points_JSON in data ["waypoints"].Childs) {
+		foreach (JSONNode pointData in data ["waypoints"].Childs) {
 			Waypoint insert = new Waypoint ();
 			// Unlike prepareMove, these waypoints carry absolute arrival times in milliseconds,
 			// turned into seconds.
-			insert.ArrivalTime = ((double)points_JSON ["date"].AsDouble) / 1000;
-			insert.Target = new Vector3 (points_JSON ["x"].AsFloat, 0, points_JSON ["y"].AsFloat);
+			insert.ArrivalTime = pointData ["date"].AsDouble / 1000;
+			insert.Target = new Vector3 (pointData ["x"].AsFloat, 0, pointData ["y"].AsFloat);
 			points.Add (insert);
 		}
 
