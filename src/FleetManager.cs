@@ -106,10 +106,10 @@ class FleetManager : ContainerManager
                 fleets.Remove(id);
             }
         }
-        Transform container = Container.transform.FindChild(id.ToString());
-        if (container != null && container.gameObject != null)
+        Transform child = Container.transform.FindChild(id.ToString());
+        if (child != null && child.gameObject != null)
         {
-            GameObject.Destroy(container.gameObject);
+            GameObject.Destroy(child.gameObject);
         }
     }
 
