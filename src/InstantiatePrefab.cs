@@ -42,23 +42,23 @@ public class InstantiatePrefab : MonoBehaviour {
 		}
 
 		// Objekt erstellen
-		GameObject obj2 = (GameObject)GameObject.Instantiate(this.prefab);
+		GameObject instance = GameObject.Instantiate(this.prefab);
 
 		// Fehlerprüfung
-		if (obj2 != null)
+		if (instance != null)
 		{
 			// Parent festlegen?
 			if (setParent)
 			{
 				if (this.parent != null)
 				{
-					obj2.transform.SetParent(this.parent.transform);
+					instance.transform.SetParent(this.parent.transform);
 				}
 				else
 				{
 					// Without an explicit parent the instance goes under this component's own
 					// transform.
-					obj2.transform.SetParent(this.transform);
+					instance.transform.SetParent(this.transform);
 				}
 			}
 
@@ -67,11 +67,11 @@ public class InstantiatePrefab : MonoBehaviour {
 			{
 				// Applied after parenting, because SetParent keeps the world scale and leaves an
 				// adjusted local scale.
-				obj2.transform.localScale = Vector3.one;	
+				instance.transform.localScale = Vector3.one;	
 			}
 		}
 
-		return obj2;
+		return instance;
 	}
 
 	/// <summary>
