@@ -29,25 +29,24 @@ public class Alert : MonoBehaviour
 	/// </summary>
 	public static void Show(string text, string btnText = "Ok", Action callback = null)
 	{
-		List<string> list = Alert.currentMessages;
-		lock (list)
+		lock (Alert.currentMessages)
 		{
 			if (Alert.currentMessages.Contains(text))
 			{
 				return;
 			}
 			Alert.currentMessages.Add(text);
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Alert"));
-			Alert component = gameObject.GetComponent<Alert>();
+			GameObject go = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Alert"));
+			Alert alert = go.GetComponent<Alert>();
 			// SetParent keeps world scale by default, so the scale and anchored position are reset
 			// to centre the box.
-			component.transform.SetParent(GameObject.Find("GlobalGUI").transform);
-			component.transform.localScale = Vector3.one;
-			((RectTransform)gameObject.transform).anchoredPosition = new Vector2(0f, 0f);
-			component.text.text = text;
-			component.btnText.text = btnText;
-			component.callback = callback;
-			component.message = text;
+			alert.transform.SetParent(GameObject.Find("GlobalGUI").transform);
+			alert.transform.localScale = Vector3.one;
+			((RectTransform)go.transform).anchoredPosition = new Vector2(0f, 0f);
+			alert.text.text = text;
+			alert.btnText.text = btnText;
+			alert.callback = callback;
+			alert.message = text;
 			Alert.active = true;
 		}
 	}
@@ -63,8 +62,7 @@ public class Alert : MonoBehaviour
 	/// </summary>
 	public void Hide()
 	{
-		List<string> list = Alert.currentMessages;
-		lock (list)
+		lock (Alert.currentMessages)
 		{
 			if (Alert.currentMessages.Contains(this.message))
 			{
