@@ -20,11 +20,11 @@ public class Chat : MonoBehaviour
 		if (MessageContainer == null)
 			return;
 
-		GameObject gameObject = Instantiate<GameObject> (Resources.Load<GameObject> ("chatentry"));
-		gameObject.transform.SetParent (MessageContainer.transform);
-		gameObject.transform.localScale = Vector3.one;
+		GameObject go = Instantiate<GameObject> (Resources.Load<GameObject> ("chatentry"));
+		go.transform.SetParent (MessageContainer.transform);
+		go.transform.localScale = Vector3.one;
 
-		ChatEntry chatEntry = gameObject.GetComponent<ChatEntry> ();
+		ChatEntry chatEntry = go.GetComponent<ChatEntry> ();
 		if (chatEntry != null) {
 			chatEntry.SetData (data);
 		}
