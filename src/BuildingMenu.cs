@@ -22,7 +22,7 @@ public class BuildingMenu : MonoBehaviour
         Vector2 p = Vector2.zero;
         // Places the menu at the mouse position in canvas space, then clamps the anchored position
         // to keep it on screen.
-        RectTransformUtility.ScreenPointToLocalPointInRectangle((c.transform as RectTransform), (Vector2)Input.mousePosition, c.worldCamera, out p);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle((c.transform as RectTransform), Input.mousePosition, c.worldCamera, out p);
         p = c.transform.TransformPoint(p);
         this.transform.position = p;
         this.transform.localScale = Vector3.one;
