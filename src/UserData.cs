@@ -15,11 +15,11 @@ internal class UserData
 	public UserData(JSONNode node)
 	{
 		// This must be read before node is reassigned to the "user" child.
-		JSONNode jSONNode = node["home"];
+		JSONNode home = node["home"];
 		node = node["user"];
 		this.id = node["id"].AsLong;
 		this.name = node["username"].Value;
-		this.league = jSONNode["League"].AsInt;
+		this.league = home["League"].AsInt;
 		this.mapid = node["mapid"].AsLong;
 		// signed is true only for the exact string "true".
 		this.signed = (node["externalRegistered"].Value == "true");
