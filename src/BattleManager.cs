@@ -239,15 +239,15 @@ class BattleManager
 
 	private void sendBulkAttack ()
 	{
-		Dictionary<BattleItem, BattleItem> list = attacks;
+		Dictionary<BattleItem, BattleItem> pending = attacks;
 		attacks = new Dictionary<BattleItem, BattleItem> ();
 
 		List<long> uu = new List<long> ();
 		List<long> ub = new List<long> ();
 		List<long> bu = new List<long> ();
 
-		foreach (BattleItem key in list.Keys) {
-			BattleItem value = list [key];
+		foreach (BattleItem key in pending.Keys) {
+			BattleItem value = pending [key];
 			if (key.Type == BattleItem.ItemType.Unit && value.Type == BattleItem.ItemType.Unit) {
 				uu.Add (key.Id);
 				uu.Add (value.Id);
