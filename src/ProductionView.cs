@@ -34,7 +34,7 @@ public class ProductionView : View
 
         
 
-        productions = productions.OrderBy((UnitProduction a) => res.Sum(a.Costs)).ToList();
+        productions = productions.OrderBy(a => res.Sum(a.Costs)).ToList();
 
         foreach (UnitProduction p in productions)
         {
