@@ -165,7 +165,7 @@ class BattleManager
 		lock (buildings) {
 			if (buildings.Count > 0) {
 				long[] ids = buildings.Values.Where (a => a == item).Select (a => a.Id).ToArray ();
-				foreach (int id in ids) {
+				foreach (long id in ids) {
 					buildings.Remove (id);
 				}
 			}
@@ -173,7 +173,7 @@ class BattleManager
 		lock (units) {
 			if (units.Count > 0) {
 				long[] ids = units.Values.Where (a => a == item).Select (a => a.Id).ToArray ();
-				foreach (int id in ids) {
+				foreach (long id in ids) {
 					units.Remove (id);
 				}
 			}

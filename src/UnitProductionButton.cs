@@ -13,7 +13,7 @@ class UnitProductionButton : MonoBehaviour
     public Text NameLabel;
     public Image UnitIcon;
 
-    private bool enabled;
+    private bool canProduce;
 
     public UnityEvent OnStartProduction;
 
@@ -22,7 +22,7 @@ class UnitProductionButton : MonoBehaviour
 
         this.production = production;
         this.building = building;
-        this.enabled = enabled;
+        this.canProduce = enabled;
 
         if(CostsLabels != null)
         foreach (CostsLabel l in CostsLabels)
@@ -52,7 +52,7 @@ class UnitProductionButton : MonoBehaviour
     {
         if (production == null || !check()) return;
 
-        if (!enabled || !Root.I.Game.ResourceManager.Pay(production.Costs)) return;
+        if (!canProduce || !Root.I.Game.ResourceManager.Pay(production.Costs)) return;
 
         if (OnStartProduction != null)
             OnStartProduction.Invoke();
