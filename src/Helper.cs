@@ -22,7 +22,7 @@ class Helper {
 			return null;
 		}
 
-		return GameObject.Instantiate(res) as GameObject;
+		return GameObject.Instantiate(res);
 	}
 	
 	/// <summary>
@@ -228,10 +228,10 @@ class Helper {
 	/// <param name="interval">Das zu formatierende Intervall in Sekunden</param>
 	public static string FormatInterval(double interval)
 	{
-		string i1 = Root.I.Dictionary["DateTime.timeShortDay"];
-		string i2 = Root.I.Dictionary["DateTime.timeShortHour"];
-		string i3 = Root.I.Dictionary["DateTime.timeShortMinute"];
-		string i4 = Root.I.Dictionary["DateTime.timeShortSecond"];
+		string dayUnit = Root.I.Dictionary["DateTime.timeShortDay"];
+		string hourUnit = Root.I.Dictionary["DateTime.timeShortHour"];
+		string minuteUnit = Root.I.Dictionary["DateTime.timeShortMinute"];
+		string secondUnit = Root.I.Dictionary["DateTime.timeShortSecond"];
 		
 		// Shows the largest non-zero unit and the one below it, truncating the rest. For example,
 		// 90061 s becomes 1 day 01 hours.
@@ -239,19 +239,19 @@ class Helper {
 		
 		if (ts.Days > 0)
 		{
-			return ts.Days + i1 + " " + fillDigits(ts.Hours, 2) + i2;
+			return ts.Days + dayUnit + " " + fillDigits(ts.Hours, 2) + hourUnit;
 		}
 		else if (ts.Hours > 0)
 		{
-			return ts.Hours + i2 + " " + fillDigits(ts.Minutes, 2) + i3;
+			return ts.Hours + hourUnit + " " + fillDigits(ts.Minutes, 2) + minuteUnit;
 		}
 		else if (ts.Minutes > 0)
 		{
-			return ts.Minutes + i3 + " " + fillDigits(ts.Seconds, 2) + i4;
+			return ts.Minutes + minuteUnit + " " + fillDigits(ts.Seconds, 2) + secondUnit;
 		}
 		else
 		{
-			return ts.Seconds + i4;
+			return ts.Seconds + secondUnit;
 		}
 	}
 	
@@ -266,10 +266,10 @@ class Helper {
 		int maxGroups = ServerConfig.NUMBER_MAX_GROUP;
 		
 		// Floored first, so no decimals appear. For example, -1.5 becomes -2.
-		double number2 = System.Math.Floor(number);
+		double floored = System.Math.Floor(number);
 		// With zero decimal digits the separator marks only groups of three, which the split below
 		// relies on.
-		string result = number2.ToString("N", new System.Globalization.NumberFormatInfo()
+		string result = floored.ToString("N", new System.Globalization.NumberFormatInfo()
 		           {
 			NumberGroupSeparator = seperator.ToString(),
 			NumberDecimalDigits = 0
@@ -283,17 +283,17 @@ class Helper {
 		{
 			int ext = splitted.Length - maxGroups;
 			
-			string result3 = string.Empty;
+			string shortened = string.Empty;
 			for(int i = 0; i < maxGroups; i++)
 			{
 				if(i > 0)
-					result3 += seperator;
+					shortened += seperator;
 				
-				result3 += splitted[i];
+				shortened += splitted[i];
 			}
 			
 			
-			return result3 + " " + Root.I.Dictionary["Number.ext" + ext];
+			return shortened + " " + Root.I.Dictionary["Number.ext" + ext];
 		}
 		
 		return result;
