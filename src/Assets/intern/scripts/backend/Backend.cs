@@ -110,9 +110,9 @@ namespace Assets.intern.scripts.backend{
 				{
 					// The list is copied and cleared first so that listeners registering again do
 					// not change the list during the loop.
-					var listener = readyListener.ToArray();
+					var listeners = readyListener.ToArray();
 					readyListener.Clear();
-					foreach(var fn in listener) fn();
+					foreach(var fn in listeners) fn();
 				}
 			});
 		}
