@@ -69,11 +69,11 @@ public class MessageListener {
     public static string Create(System.Action callback)
     {
         // Wrapper
-        return Create(new System.Action<string[]>(delegate(string[] data)
+        return Create(delegate(string[] data)
         {
             // Arguments are ignored, and the callback runs on every message.
             callback();
-        }));
+        });
     }
 	
 	/// <summary>
@@ -84,7 +84,7 @@ public class MessageListener {
 	public static string Create(System.Action<string> callback)
 	{
 		// Wrapper
-		return Create(new System.Action<string[]>(delegate(string[] data)
+		return Create(delegate(string[] data)
 		{
 			if (data.Length > 0)
 			{
@@ -95,7 +95,7 @@ public class MessageListener {
 			{
 				callback(string.Empty);
 			}
-		}));
+		});
 	}
 	
 	/// <summary>
