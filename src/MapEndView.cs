@@ -84,13 +84,13 @@ public class MapEndView: View {
 	/// </summary>
 	private GameObject init(string prefab) {
 		// score pref init
-		GameObject score = Helper.Init(prefab);
+		GameObject instance = Helper.Init(prefab);
 
-		if (score != null) {
-			score.transform.localScale = Vector3.one;
+		if (instance != null) {
+			instance.transform.localScale = Vector3.one;
 		}
 
-		return score;
+		return instance;
 	}
 
 	private void clear(Transform parent) {
