@@ -85,7 +85,7 @@ class MapObjectManager : ContainerManager {
 		if (prefab == null) {
 			return;
 		}
-		GameObject go = (GameObject)GameObject.Instantiate (prefab);	
+		GameObject go = GameObject.Instantiate (prefab);	
 
 		go.transform.SetParent (Container.transform);
 

@@ -31,7 +31,7 @@ public class ObjGridArray : MonoBehaviour {
 			{
 				// The template was activated above so clones start active, and it is hidden again
 				// afterwards.
-				GameObject instance = GameObject.Instantiate(Prefab) as GameObject;
+				GameObject instance = GameObject.Instantiate(Prefab);
 				instance.transform.SetParent(parent);
 				instance.transform.localScale = Prefab.transform.localScale;
 				instance.transform.localPosition = new Vector3(x * this.scale, 0, y * this.scale);
