@@ -24,12 +24,12 @@ public class ScreenRenderTarget : MonoBehaviour {
 		// Altes Texture leeren
 		if (this.camera.targetTexture != null)
 		{
-			RenderTexture otexture = this.camera.targetTexture;
+			RenderTexture oldTexture = this.camera.targetTexture;
 			// Detached before Release so the camera never holds a released texture.
 			this.camera.targetTexture = null;
 
-			otexture.Release();
-			Destroy(otexture);
+			oldTexture.Release();
+			Destroy(oldTexture);
 		}
 
 		// One fifth of the screen with no depth buffer, e.g. 1920x1080 gives 384x216.
