@@ -12,16 +12,12 @@ public class UserLabel : MonoBehaviour
 	/// </summary>
 	public void UpdateLabel(long fractionid, long userid, string username)
 	{
-		TextMesh[] text = this.Text;
-		for (int i = 0; i < text.Length; i++)
+		foreach (TextMesh textMesh in this.Text)
 		{
-			TextMesh textMesh = text[i];
 			textMesh.text = username;
 		}
-		FractionFilter[] fractions = this.Fractions;
-		for (int j = 0; j < fractions.Length; j++)
+		foreach (FractionFilter fractionFilter in this.Fractions)
 		{
-			FractionFilter fractionFilter = fractions[j];
 			fractionFilter.UpdateFilter(fractionid);
 		}
 		if (Root.I.Game.UserManager.UserData == null)
