@@ -344,10 +344,10 @@ public class BattleItem : MonoBehaviour
             return;
         if (muzzleFlash != null && muzzleFlash.Length > weapon)
         {
-            GameObject a = Instantiate(muzzleFlash[weapon].gameObject);
-            a.transform.localScale = Vector3.one;
-            a.transform.rotation = weapons[weapon].transform.rotation;
-            a.transform.position = weapons[weapon].transform.position;
+            GameObject flash = Instantiate(muzzleFlash[weapon].gameObject);
+            flash.transform.localScale = Vector3.one;
+            flash.transform.rotation = weapons[weapon].transform.rotation;
+            flash.transform.position = weapons[weapon].transform.position;
         }
         var bul = Instantiate(bullet[weapon]);
         bul.transform.position = weapons[weapon].position;
@@ -405,12 +405,12 @@ public class BattleItem : MonoBehaviour
 
             if (endExplosionP != null && Root.I.Game.FogOfWarManager.Check(this.Container.FogOfWarItem))
             {
-                GameObject expPrefab = Instantiate(endExplosionP);
+                GameObject explosion = Instantiate(endExplosionP);
                 Vector3 pos = other.transform.position;
 
-                expPrefab.transform.position = pos;
-                expPrefab.transform.rotation = Quaternion.Inverse(other.transform.rotation);
-                Destroy(expPrefab, 2.25f);
+                explosion.transform.position = pos;
+                explosion.transform.rotation = Quaternion.Inverse(other.transform.rotation);
+                Destroy(explosion, 2.25f);
             }
         }
     }
