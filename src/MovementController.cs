@@ -155,8 +155,6 @@ public class MovementController : MonoBehaviour {
 			return;
 		}
 			
-		Point currentpos = new Point (receiver.TargetPosition);
-		
 		lock (exclude) {
 			lock (includeFleetUnit) {
 				if (pushPath (nextTarget)) {
