@@ -80,7 +80,7 @@ public class PathFollower : MonoBehaviour
         // after destruction do nothing.
         if (this == null)
             return;
-        Waypoint prevTarget = currentTarget;
+        Waypoint oldTarget = currentTarget;
         currentTarget = null;
         var serverTime = Root.I.Backend.ServerTime;
         lock (nextWaypoints)
@@ -99,22 +99,22 @@ public class PathFollower : MonoBehaviour
                 var nextWp = nextWaypoints.FirstOrDefault(a => a.ArrivalTime > curWp.ArrivalTime);
                 if (curWp == null)
                 {
-                    currentTarget = prevTarget;
+                    currentTarget = oldTarget;
                     return;
                 }
 
                 // A target under one unit from the previous one keeps the previous waypoint, so a
                 // duplicate does not restart the move; a finished waypoint is not played again.
-                if (prevTarget != this.prevTarget && (curWp == prevTarget || (prevTarget != null && Vector3.Distance(curWp.Target, prevTarget.Target) < 1)))
+                if (oldTarget != this.prevTarget && (curWp == oldTarget || (oldTarget != null && Vector3.Distance(curWp.Target, oldTarget.Target) < 1)))
                 {
-                    currentTarget = prevTarget;
+                    currentTarget = oldTarget;
                     return;
                 }
 
                 var prevWaypointTarget = transform.position;
 
-                if (prevTarget != null)
-                    prevWaypointTarget = prevTarget.StartPosition;
+                if (oldTarget != null)
+                    prevWaypointTarget = oldTarget.StartPosition;
                 var nextWaypointTarget = curWp.Target;
 
                 if (nextWp != null)
