@@ -81,7 +81,7 @@ class BaseManager : ContainerManager {
 
 
         // Create prefab
-        var prefab = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>(prefabResource)) as GameObject;
+        var prefab = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>(prefabResource));
 
         prefab.transform.SetParent(Container.transform);
 
