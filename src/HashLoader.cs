@@ -75,12 +75,12 @@ public class HashLoader : MonoBehaviour
             return;
         }
         string hash = string.Empty;
-        char[] c1 = new char[]{ '?', '&' };
-        string[] parametersStringList = parametersString.Split(c1, System.StringSplitOptions.RemoveEmptyEntries);
-        char[] c2 = new char[]{ '=' };
+        char[] pairSeparators = new char[]{ '?', '&' };
+        string[] parametersStringList = parametersString.Split(pairSeparators, System.StringSplitOptions.RemoveEmptyEntries);
+        char[] keyValueSeparator = new char[]{ '=' };
         for (int i = 0; i < parametersStringList.Length; i++)
         {
-            string[] parametersKeyValue = parametersStringList[i].Split(c2);
+            string[] parametersKeyValue = parametersStringList[i].Split(keyValueSeparator);
             if (parametersKeyValue[0] == "hash")
             {
                 // A pair with no '=' only has a key, so "hash" without a value would throw here;
