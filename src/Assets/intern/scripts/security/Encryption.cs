@@ -33,11 +33,11 @@ namespace Assets.intern.scripts.security
 						md5s [0] = md5 (fixedValue).ToCharArray ();
 						md5s [1] = md5 (time).ToCharArray ();
 						for (var i = 0; i < input.Length; ++i) {
-								var a = input [i] as string;
-								if (a.Length > 32) {
-										a = a.Substring (0, 32);
+								var value = input [i] as string;
+								if (value.Length > 32) {
+										value = value.Substring (0, 32);
 								}
-								var h = md5 (a);
+								var h = md5 (value);
 								md5s [i + 2] = h.ToCharArray ();
 						}
 
@@ -74,21 +74,21 @@ namespace Assets.intern.scripts.security
 				private static string[] split (string str, int chunks)
 				{
 						
-						var byteLen = str.Length / chunks;
+						var chunkLength = str.Length / chunks;
 
-						var bytes = str.ToCharArray ();
-						var r = new List<string> ();
-						var aa = string.Empty;
-						for (var i = 0; i < bytes.Length; ++i) {
-								aa += bytes [i];
-								if (aa.Length > byteLen) {
-										r.Add (aa);
-										aa = string.Empty;
+						var chars = str.ToCharArray ();
+						var parts = new List<string> ();
+						var chunk = string.Empty;
+						for (var i = 0; i < chars.Length; ++i) {
+								chunk += chars [i];
+								if (chunk.Length > chunkLength) {
+										parts.Add (chunk);
+										chunk = string.Empty;
 								}
 						}
-						r.Add (aa);
+						parts.Add (chunk);
 
-						return r.ToArray ();
+						return parts.ToArray ();
 				}
 
 				private static string md5 (string TextToHash)
