@@ -18,12 +18,11 @@ public class GameView : View
         if (checkUIElements)
         {
             Vector2 mousePos = Input.mousePosition;
-            MaskableGraphic[] fs = FindObjectsOfType<MaskableGraphic>();
-            foreach (MaskableGraphic n in fs)
+            foreach (MaskableGraphic graphic in FindObjectsOfType<MaskableGraphic>())
             {
                 // Text elements are skipped so labels over the map don't block clicks.
-                if (n is Text) continue;
-                if (RectTransformUtility.RectangleContainsScreenPoint(n.rectTransform, mousePos)) return true;
+                if (graphic is Text) continue;
+                if (RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, mousePos)) return true;
             }
         }
 
