@@ -31,9 +31,9 @@ public class HomeView : View {
 		
 		// league
 		if (League != null) {
-			string lleague = Root.I.Dictionary["HomeScreen.league"];
+			string leagueLabel = Root.I.Dictionary["HomeScreen.league"];
 			// The league number is appended after the localized label with a space.
-			League.text = lleague + " " + userdata["home"]["League"].Value;
+			League.text = leagueLabel + " " + userdata["home"]["League"].Value;
 			
 		}
 		
