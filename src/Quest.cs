@@ -62,14 +62,14 @@ class Quest
 
     private void receive(SimpleJSON.JSONNode data)
     {
-        string name = data["module"].Value;
-        SimpleJSON.JSONNode module = data["data"];
+        string moduleName = data["module"].Value;
+        SimpleJSON.JSONNode moduleData = data["data"];
 
         foreach (QuestModule mod in this.modules)
         {
-            if(mod.Name == name)
+            if(mod.Name == moduleName)
             {
-                mod.Receive(module);
+                mod.Receive(moduleData);
             }
         }
     }
