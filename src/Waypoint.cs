@@ -59,10 +59,10 @@ public class Waypoint {
         }
         // The fraction is clamped to 0..1, so a begin time set ahead, as the waypoint-based Start
         // can do, holds the start position.
-        float position = Mathf.Min(Mathf.Max((curr_time - moveBeginTime) / moveDuration, 0),1);
+        float fraction = Mathf.Min(Mathf.Max((curr_time - moveBeginTime) / moveDuration, 0),1);
         // Interpolation runs in a straight line from startPosition; lastPosition and nextPosition
         // have no effect here.
-        return Vector3.Lerp(startPosition, Target, position);
+        return Vector3.Lerp(startPosition, Target, fraction);
         
     }
 }
