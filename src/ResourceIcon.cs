@@ -37,6 +37,6 @@ public class ResourceIcon : MonoBehaviour
         }
 
         target.color = new Color(1, 1, 1, 1);
-        target.sprite = (Sprite)Resources.Load<Sprite>("resource_" + name);
+        target.sprite = Resources.Load<Sprite>("resource_" + name);
     }
 }
