@@ -13,9 +13,9 @@ public class OpenBuildingMenu : MonoBehaviour {
 			return;
 		}
 		
-		var b = Object.FindObjectOfType<BuildingMenu>();
-		if(b != null) {
-			if (b.Building == Building)
+		var openMenu = Object.FindObjectOfType<BuildingMenu>();
+		if(openMenu != null) {
+			if (openMenu.Building == Building)
 				return;
 		}
 		
