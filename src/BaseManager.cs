@@ -81,18 +81,18 @@ class BaseManager : ContainerManager {
 
 
         // Create prefab
-        var prefab = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>(prefabResource));
+        var instance = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>(prefabResource));
 
-        prefab.transform.SetParent(Container.transform);
+        instance.transform.SetParent(Container.transform);
 
         // Map y becomes world z; bases sit on the ground plane at height 0.
-        prefab.transform.position = new Vector3(locationData["x"].AsFloat, 0, locationData["y"].AsFloat);
-        prefab.gameObject.name = id.ToString();
+        instance.transform.position = new Vector3(locationData["x"].AsFloat, 0, locationData["y"].AsFloat);
+        instance.gameObject.name = id.ToString();
 
-        Base baseObj = prefab.GetComponent<Base>();
+        Base baseObj = instance.GetComponent<Base>();
         if (baseObj == null)
         {
-            GameObject.Destroy(prefab);
+            GameObject.Destroy(instance);
             return null;
         }
 
